@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class ButtonBoundary
+{
+    public Vector2 min = Vector2.zero;
+    public Vector2 max = Vector2.zero;
+}
