@@ -1,0 +1,78 @@
+// Stand-in for Unity prefabs: a prefab with a plain layout file (Resources/<path>.layout.json) is built from it,
+// any other is a blank placeholder. Layout: {"name", "pos":[x,y,z], "active", "components":{"Type":{"field":value}},
+// "children":[...]}; a string value starting with "/" is a path from the prefab's root to an object of the field's type.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.Json;
+
+namespace UnityEngine
+{
+	internal static class Layout
+	{
+		internal static GameObject LoadPrefab(string path)
+		{
+			string file = Path.Combine(Resources.root, path + ".layout.json");
+			if (!File.Exists(file)) return new GameObject(Path.GetFileName(path), true) { m_placeholder = true };
+			using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(file)))
+			{
+				var links = new List<Action<GameObject>>();
+				GameObject root = Build(doc.RootElement, null, links);
+				foreach (var link in links) link(root);
+				return root;
+			}
+		}
+
+		static GameObject Build(JsonElement e, Transform parent, List<Action<GameObject>> links)
+		{
+			var go = new GameObject(e.TryGetProperty("name", out JsonElement n) ? n.GetString() : "GameObject", true);
+			if (parent != null) { go.transform.m_parent = parent; parent.m_children.Add(go.transform); }
+			if (e.TryGetProperty("pos", out JsonElement p)) go.transform.localPosition = Vec(p);
+			if (e.TryGetProperty("active", out JsonElement a)) go.m_activeSelf = a.GetBoolean();
+			if (e.TryGetProperty("components", out JsonElement comps))
+				foreach (JsonProperty cp in comps.EnumerateObject())
+				{
+					Type t = FindType(cp.Name);
+					Component c = typeof(Transform).IsAssignableFrom(t) ? go.transform : go.AddComponent(t);
+					foreach (JsonProperty fp in cp.Value.EnumerateObject())
+					{
+						FieldInfo f = t.GetField(fp.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+						JsonElement v = fp.Value.Clone();
+						links.Add(root => f.SetValue(c, Value(v, f.FieldType, root)));
+					}
+				}
+			if (e.TryGetProperty("children", out JsonElement ch))
+				foreach (JsonElement c in ch.EnumerateArray()) Build(c, go.transform, links);
+			return go;
+		}
+
+		static Type FindType(string name) => AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(t => t != null)
+			?? throw new ArgumentException("layout: unknown component " + name);
+
+		static Vector3 Vec(JsonElement p) { var v = p.EnumerateArray().Select(x => x.GetSingle()).ToArray(); return new Vector3(v[0], v[1], v.Length > 2 ? v[2] : 0); }
+
+		static object Value(JsonElement v, Type t, GameObject root)
+		{
+			if (v.ValueKind == JsonValueKind.String && v.GetString().StartsWith("/"))
+			{
+				Transform target = root.transform.Find(v.GetString().Substring(1));
+				return t == typeof(GameObject) ? target.gameObject : t == typeof(Transform) ? (object)target : target.GetComponent(t);
+			}
+			if (v.ValueKind == JsonValueKind.Array && t != typeof(Vector3) && t != typeof(Vector2))
+			{
+				Type et = t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];
+				var items = v.EnumerateArray().Select(x => Value(x, et, root)).ToList();
+				IList list = t.IsArray ? (IList)Array.CreateInstance(et, items.Count) : (IList)Activator.CreateInstance(t);
+				for (int i = 0; i < items.Count; i++) { if (t.IsArray) list[i] = items[i]; else list.Add(items[i]); }
+				return list;
+			}
+			if (t == typeof(Vector3)) return Vec(v);
+			if (t == typeof(Vector2)) return (Vector2)Vec(v);
+			if (t.IsEnum) return Enum.Parse(t, v.ToString());
+			return Convert.ChangeType(v.ToString(), t, System.Globalization.CultureInfo.InvariantCulture);
+		}
+	}
+}

@@ -1,0 +1,48 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Loader;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Runs the start (example/) on an input script, as a fresh program each time: the game, the stand-ins and
+/// the start load into their own context, so every static begins anew, and the player's files live in the
+/// given folder. Returns what the run printed.
+/// </summary>
+public static class Start
+{
+	class Fresh : AssemblyLoadContext
+	{
+		public Fresh() : base(true) { }
+		protected override Assembly Load(AssemblyName name)
+		{
+			string file = Path.Combine(AppContext.BaseDirectory, name.Name + ".dll");
+			return new[] { "Game", "Stubs", "Example" }.Contains(name.Name) ? LoadFromAssemblyPath(file) : null;
+		}
+	}
+
+	public static string NewDataDir()
+	{
+		string dir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(dir);
+		return dir;
+	}
+
+	public static string Run(string dataDir, params string[] script)
+	{
+		Environment.SetEnvironmentVariable("GAME_DATA_DIR", dataDir);
+		TextWriter old = Console.Out;
+		var output = new StringWriter();
+		Console.SetOut(output);
+		try
+		{
+			Assembly start = new Fresh().LoadFromAssemblyName(new AssemblyName("Example"));
+			start.GetType("Program").GetMethod("Run").Invoke(null, new object[] { script });
+		}
+		finally { Console.SetOut(old); }
+		return output.ToString();
+	}
+}
