@@ -2416,7 +2416,7 @@ public class Agent : KgUnit
         }
     }
 
-    public void update_hp(TowerProc.eTowerType bulletType, GameObject bullet = null)
+    public void update_hp(TowerProc.eTowerType bulletType = TowerProc.eTowerType.eTYPE_NONE, GameObject bullet = null)
     {
         // HP at or below zero triggers death. At full HP the bar is hidden, otherwise it is shown,
         // and the fill is the HP ratio.

@@ -14,7 +14,7 @@ public class BltArrow : KgUnit
 	public AudioClip		m_audioHit;
 
 	[HideInInspector] public Agent			m_parent		= null;
-	[HideInInspector] public _AgentSkill	m_skill			= null;
+	[HideInInspector] public _AgentSkill	m_skill;
 	[HideInInspector] public Agent			m_target		= null;
 
 	float					m_fDamage		= 0.0f;

@@ -13,7 +13,7 @@ public class BltBomb : KgUnit
 
     public AudioClip m_audioHit                 = null;
     [HideInInspector] public Agent m_parent     = null;
-    [HideInInspector] public _AgentSkill m_skill= null;
+    [HideInInspector] public _AgentSkill m_skill;
     [HideInInspector] public Agent m_target     = null;
 
     /// <summary>

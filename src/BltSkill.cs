@@ -10,7 +10,7 @@ public class BltSkill : KgUnit {
     [HideInInspector]
     public Agent m_parent;
     [HideInInspector]
-    public _AgentSkill m_skill = null;
+    public _AgentSkill m_skill;
 
     private bool m_isGroundFireOn = false;
     private float m_fFlyTime = 0.6f;

@@ -15,11 +15,11 @@ public class BltTrap : Agent {
     public AudioClip m_audioHit = null;
 
     [HideInInspector]
-    public _Fighter m_data = null;
+    public _Fighter m_data;
     [HideInInspector]
     public Agent m_parent;
     [HideInInspector]
-    public _AgentSkill m_skill = null;
+    public _AgentSkill m_skill;
 
     public float m_duration {
         get;

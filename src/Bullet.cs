@@ -7,7 +7,7 @@ public class Bullet : KgUnit {
     [HideInInspector]
     public Agent m_parent;
     [HideInInspector]
-    public _AgentSkill m_skill = null;
+    public _AgentSkill m_skill;
 
     public const float fDeathRayDelay = 0.35f;
 

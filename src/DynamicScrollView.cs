@@ -188,13 +188,13 @@ public class DynamicScrollView : MonoBehaviour
             int length = rts.Length;
             for (int i = 0; i < length; ++i)
             {
-                Button temp = rts[i].GetComponent<Button>();
-                if (temp != null)
+                Button button = rts[i].GetComponent<Button>();
+                if (button != null)
                 {
-                    // temp is declared inside the loop, so each listener holds its own Button.
-                    temp.onClick.AddListener(() =>
+                    // button is declared inside the loop, so each listener holds its own Button.
+                    button.onClick.AddListener(() =>
                     {
-                        m_callback.Invoke(temp);
+                        m_callback.Invoke(button);
                     });
                 }
             }

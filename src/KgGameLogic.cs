@@ -410,7 +410,7 @@ public class KgGameLogic : MonoBehaviour
 				// growth level.
 				m_activeTime1 = int.Parse(heroProc.m_unitInfo.dicInfo["active_time"]);
 				if(heroProc.m_data.growth.ContainsKey("active_time"))
-					m_activeTime1 = m_activeTime1 + heroProc.m_data.growth["active_time"][userData.gLv];
+					m_activeTime1 = m_activeTime1 + (int)heroProc.m_data.growth["active_time"][userData.gLv];
 			}
 			Transform tIcon = m_scenePlay.m_btnHero1.Find("RawIconBG/RawIcon");
 			if(tIcon != null)
@@ -465,7 +465,7 @@ public class KgGameLogic : MonoBehaviour
 
 				m_activeTime2 = int.Parse(heroProc.m_unitInfo.dicInfo["active_time"]);
 				if(heroProc.m_data.growth.ContainsKey("active_time"))
-					m_activeTime2 = m_activeTime2 + heroProc.m_data.growth["active_time"][userData.gLv];
+					m_activeTime2 = m_activeTime2 + (int)heroProc.m_data.growth["active_time"][userData.gLv];
 			}
 			Transform tIcon = m_scenePlay.m_btnHero2.Find("RawIconBG/RawIcon");
 			if(tIcon != null)

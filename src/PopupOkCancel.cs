@@ -56,7 +56,7 @@ public class PopupOkCancel : PopupBase
         s_instance = null;
     }
 
-    public void show_msg_popup(string strMsg, GameObject objCaller, bool withCancel, string strName="", Transform _pos = null)
+    public void show_msg_popup(string strMsg, GameObject objCaller, bool withCancel = false, string strName="", Transform _pos = null)
     {
         m_strName = strName;
         m_callbackOK = null;

@@ -124,7 +124,7 @@ public class PrefabPool : MonoBehaviour
         return _pool.pop();
     }
 
-    public void return_to_pool(string _type, GameObject _unit, float _delay)
+    public void return_to_pool(string _type, GameObject _unit, float _delay = 0.0f)
     {
         // Units returned after the pool object is gone are left as they are.
         if (null == s_instance) return;

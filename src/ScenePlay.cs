@@ -1266,7 +1266,7 @@ public class ScenePlay : MonoBehaviour {
         }
     }
 
-    public Transform show_popup(string popupName, bool single, bool enableMove = false) {
+    public Transform show_popup(string popupName, bool single = false, bool enableMove = false) {
         Transform trans = m_canvasPopup.transform.Find(popupName);
         if(null == trans) {
             return null;

@@ -55,7 +55,7 @@ public class TutorialProc : MonoBehaviour
 	{
 		s_instance		= null;
 	}
-	public void point( Vector3 vPos, STEP eStep, bool _isMovable, bool _isFollow )
+	public void point( Vector3 vPos, STEP eStep, bool _isMovable = false, bool _isFollow = false )
 	{
 		// Nothing runs after FIN or while a pointer is still showing.
 		if( STEP.FIN <= m_eCurStep || null != m_curPointer )

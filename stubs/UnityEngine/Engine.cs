@@ -23,6 +23,8 @@ namespace UnityEngine
 	{
 		public Texture2D texture { get; internal set; } = new Texture2D();
 		public Rect rect => new Rect(0, 0, texture.width, texture.height);
+		public Rect textureRect => rect;
+		public Vector2 pivot => new Vector2(texture.width / 2f, texture.height / 2f);
 	}
 	public class AudioClip : Object { public float length => 1f; }
 	public class Material : Object { public Color color { get; set; } = Color.white; }
@@ -229,6 +231,7 @@ namespace UnityEngine
 	{
 		public AudioClip clip { get; set; }
 		public float volume { get; set; } = 1f;
+		public float pitch { get; set; } = 1f;
 		public bool mute { get; set; }
 		public bool loop { get; set; }
 		public bool isPlaying { get; private set; }
@@ -265,6 +268,8 @@ namespace UnityEngine
 		public int positionCount { get { return m_points.Length; } set { Array.Resize(ref m_points, value); } }
 		public float startWidth { get; set; }
 		public float endWidth { get; set; }
+		public Color startColor { get; set; } = Color.white;
+		public Color endColor { get; set; } = Color.white;
 		public void SetPosition(int i, Vector3 p) { m_points[i] = p; }
 		public Vector3 GetPosition(int i) => m_points[i];
 	}
@@ -285,6 +290,12 @@ namespace UnityEngine
 		public bool Play() { isPlaying = true; return true; }
 		public bool Play(string name) { isPlaying = true; return true; }
 		public void Stop() { isPlaying = false; }
+	}
+
+	public class Animator : Behaviour
+	{
+		public string lastTrigger { get; private set; }
+		public void SetTrigger(string name) { lastTrigger = name; }
 	}
 
 	public class Collider2D : Behaviour
@@ -340,4 +351,12 @@ namespace AOT
 {
 	[AttributeUsage(AttributeTargets.Method)]
 	public class MonoPInvokeCallbackAttribute : Attribute { public MonoPInvokeCallbackAttribute(Type t) { } }
+}
+
+namespace UnityEngine
+{
+	public static class StackTraceUtility
+	{
+		public static string ExtractStackTrace() => Environment.StackTrace;
+	}
 }
