@@ -3,6 +3,7 @@
 // command a line:
 //   wait <seconds>                  steps frames for that much game time
 //   click <Component>.<method> [arg] calls what a scene button's listener would, on the live object of that type
+//                                   (or a static method, e.g. SceneManager.LoadScene start)
 //   touch <x> <y>                   a tap on the touch screen
 //   key <name>                      a key press (KeyCode name)
 // The game's log goes to stdout.
@@ -31,6 +32,9 @@ public static class Program
 		Player.RegisterScene("lobby", typeof(SceneLobby));
 		Player.RegisterScene("play", typeof(ScenePlay));
 		Player.RegisterScene("start", typeof(SceneStart));
+		// The publisher's title scene and the lobby it loads under its own name.
+		Player.RegisterScene("startVelrovo", typeof(SceneStartVelrovo));
+		Player.RegisterScene("lobbyVelrovo", typeof(SceneLobby));
 		SceneManager.LoadScene("logo");
 		Player.Frame();
 		foreach (string raw in script)
@@ -60,7 +64,8 @@ public static class Program
 	static void Click(string target, string arg)
 	{
 		int dot = target.LastIndexOf('.');
-		Type type = typeof(SceneLogo).Assembly.GetType(target.Substring(0, dot));
+		Type type = typeof(SceneLogo).Assembly.GetType(target.Substring(0, dot))
+			?? typeof(Player).Assembly.GetTypes().FirstOrDefault(t => t.Name == target.Substring(0, dot));
 		string name = target.Substring(dot + 1);
 		object obj = type == null ? null : UnityEngine.Object.FindObjectsOfType(type).FirstOrDefault();
 		MethodInfo m = type?.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)

@@ -39,8 +39,12 @@ public static class Start
 		Console.SetOut(output);
 		try
 		{
-			Assembly start = new Fresh().LoadFromAssemblyName(new AssemblyName("Example"));
-			start.GetType("Program").GetMethod("Run").Invoke(null, new object[] { script });
+			var context = new Fresh();
+			using (context.EnterContextualReflection())
+			{
+				Assembly start = context.LoadFromAssemblyName(new AssemblyName("Example"));
+				start.GetType("Program").GetMethod("Run").Invoke(null, new object[] { script });
+			}
 		}
 		finally { Console.SetOut(old); }
 		return output.ToString();

@@ -20,7 +20,7 @@ namespace Spine.Unity
 	/// <summary>Base of the skeleton components: skeleton data, skeleton and an AnimationState advanced in Update.</summary>
 	public class SkeletonRenderer : MonoBehaviour
 	{
-		public SkeletonDataAsset skeletonDataAsset;
+		public SkeletonDataAsset skeletonDataAsset = new SkeletonDataAsset();
 		public float timeScale = 1;
 		/// <summary>Skin name used when the skeleton is built; a blank skeleton has no skins, so it is only kept.</summary>
 		public string initialSkinName;

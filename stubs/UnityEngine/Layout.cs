@@ -1,5 +1,5 @@
 // Stand-in for Unity prefabs: a prefab with a plain layout file (Resources/<path>.layout.json) is built from it,
-// any other is a blank placeholder. Layout: {"name", "pos":[x,y,z], "active", "components":{"Type":{"field":value}},
+// any other is a blank placeholder. A layout object's missing references and children are blank too. Layout: {"name", "pos":[x,y,z], "active", "components":{"Type":{"field":value}},
 // "children":[...]}; a string value starting with "/" is a path from the prefab's root to an object of the field's type.
 using System;
 using System.Collections;
@@ -28,7 +28,7 @@ namespace UnityEngine
 
 		static GameObject Build(JsonElement e, Transform parent, List<Action<GameObject>> links)
 		{
-			var go = new GameObject(e.TryGetProperty("name", out JsonElement n) ? n.GetString() : "GameObject", true);
+			var go = new GameObject(e.TryGetProperty("name", out JsonElement n) ? n.GetString() : "GameObject", true) { m_placeholder = true, m_layout = true };
 			if (parent != null) { go.transform.m_parent = parent; parent.m_children.Add(go.transform); }
 			if (e.TryGetProperty("pos", out JsonElement p)) go.transform.localPosition = Vec(p);
 			if (e.TryGetProperty("active", out JsonElement a)) go.m_activeSelf = a.GetBoolean();

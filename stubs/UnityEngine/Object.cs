@@ -72,6 +72,7 @@ namespace UnityEngine
 		internal RectTransform m_transform;
 		internal bool m_activeSelf = true;
 		internal bool m_placeholder;   // a blank object standing in for missing scene/prefab content
+		internal bool m_layout;        // built from a layout file: its components are the file's, nothing is added on demand
 		internal bool m_asset;         // a prefab: no lifecycle until instantiated
 		internal bool m_dontDestroy;
 
@@ -113,6 +114,7 @@ namespace UnityEngine
 			var c = (Component)Activator.CreateInstance(type, true);
 			c.m_gameObject = this;
 			m_components.Add(c);
+			Placeholders.Serializables(c);
 			if (m_placeholder) Placeholders.Fill(c, 1);
 			foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
 				if (GetComponent(r.m_type) == null) AddComponent(r.m_type);
@@ -124,7 +126,7 @@ namespace UnityEngine
 		public Component GetComponent(Type type)
 		{
 			foreach (Component c in m_components) if (type.IsInstanceOfType(c) && !c.m_destroyed) return c;
-			if (m_placeholder && !type.IsAbstract && !type.IsInterface && typeof(Component).IsAssignableFrom(type)) return AddComponent(type);
+			if (m_placeholder && !m_layout && !type.IsAbstract && !type.IsInterface && typeof(Component).IsAssignableFrom(type)) return AddComponent(type);
 			return null;
 		}
 		public T[] GetComponents<T>() => m_components.Where(c => c is T && !c.m_destroyed).Cast<T>().ToArray();

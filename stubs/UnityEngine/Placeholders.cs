@@ -26,6 +26,19 @@ namespace UnityEngine
 			return f.IsPublic || f.IsDefined(typeof(SerializeField));
 		}
 
+		/// <summary>Unity's serializer never leaves a [Serializable] class field null: it makes one.</summary>
+		internal static void Serializables(Component c)
+		{
+			for (Type t = c.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					Type ft = f.FieldType;
+					if (Serialized(f, false) && ft.IsClass && ft.IsSerializable && !ft.IsArray && !ft.IsGenericType && ft != typeof(string)
+						&& !typeof(Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft) && f.GetValue(c) == null && ft.GetConstructor(Type.EmptyTypes) != null)
+						f.SetValue(c, Activator.CreateInstance(ft));
+				}
+		}
+
 		static bool Blankable(Type t) => typeof(Object).IsAssignableFrom(t) && !t.IsAbstract;
 		static bool Plain(Type t) => t == typeof(string) || t.IsPrimitive;
 
