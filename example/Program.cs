@@ -3,7 +3,8 @@
 // command a line:
 //   wait <seconds>                  steps frames for that much game time
 //   click <Component>.<method> [arg] calls what a scene button's listener would, on the live object of that type
-//                                   (or a static method, e.g. SceneManager.LoadScene start)
+//                                   (or a static method, e.g. SceneManager.LoadScene start); a returned value, or
+//                                   a field or property named instead of a method, is printed: [start] X.y -> value
 //   touch <x> <y>                   a tap on the touch screen
 //   key <name>                      a key press (KeyCode name)
 // The game's log goes to stdout.
@@ -70,9 +71,18 @@ public static class Program
 		object obj = type == null ? null : UnityEngine.Object.FindObjectsOfType(type).FirstOrDefault();
 		MethodInfo m = type?.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
 			.FirstOrDefault(x => x.Name == name && x.GetParameters().Length == (arg == null ? 0 : 1));
-		if (obj == null && m != null && !m.IsStatic)
+		MemberInfo member = (MemberInfo)m ?? type?.GetMember(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).FirstOrDefault(x => x is FieldInfo || x is PropertyInfo);
+		bool isStatic = m != null ? m.IsStatic : member is FieldInfo f ? f.IsStatic : (member as PropertyInfo)?.GetGetMethod(true).IsStatic == true;
+		if (obj == null && member != null && !isStatic)
 			obj = type.GetMethod("instance", BindingFlags.Static | BindingFlags.Public)?.Invoke(null, null);
-		if (m == null || (obj == null && !m.IsStatic)) { Console.WriteLine("[start] no live " + target); return; }
+		if (member == null || (obj == null && !isStatic)) { Console.WriteLine("[start] no live " + target); return; }
+		if (m == null)
+		{
+			// A value the screen shows: printed as the method's result would be.
+			object value = member is FieldInfo fi ? fi.GetValue(obj) : ((PropertyInfo)member).GetValue(obj);
+			Console.WriteLine("[start] " + target + " -> " + (value?.GetType().GetProperty("text")?.GetValue(value) ?? value));
+			return;
+		}
 		object[] args = arg == null ? null : new[] { Convert.ChangeType(arg, m.GetParameters()[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture) };
 		object result;
 		try { result = m.Invoke(obj, args); }
