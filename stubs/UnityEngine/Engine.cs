@@ -156,6 +156,8 @@ namespace UnityEngine
 		public static void LogException(Exception e) { Log("[exception] " + e); }
 	}
 
+	public enum LogType { Error, Assert, Warning, Log, Exception }
+
 	public static class Caching
 	{
 		public static bool CleanCache() => true;
