@@ -20,7 +20,8 @@ public static class Start
 		protected override Assembly Load(AssemblyName name)
 		{
 			string file = Path.Combine(AppContext.BaseDirectory, name.Name + ".dll");
-			return new[] { "Game", "Stubs", "Example" }.Contains(name.Name) ? LoadFromAssemblyPath(file) : null;
+			// BinaryFormatter too: its type cache would hand a restart the last run's types for the saved player.
+			return new[] { "Game", "Stubs", "Example", "System.Runtime.Serialization.Formatters" }.Contains(name.Name) ? LoadFromAssemblyPath(file) : null;
 		}
 	}
 
@@ -31,7 +32,11 @@ public static class Start
 		return dir;
 	}
 
-	public static string Run(string dataDir, params string[] script)
+	public static string Run(string dataDir, params string[] script) { return Run(dataDir, null, script); }
+
+	/// <summary>As Run, but first runs the test's own code in the fresh context: it gets that context's stand-ins
+	/// (e.g. to flip a stand-in's test-only switch there). The start itself never calls such a switch.</summary>
+	public static string Run(string dataDir, Action<Assembly> inContext, params string[] script)
 	{
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", dataDir);
 		TextWriter old = Console.Out;
@@ -43,6 +48,7 @@ public static class Start
 			using (context.EnterContextualReflection())
 			{
 				Assembly start = context.LoadFromAssemblyName(new AssemblyName("Example"));
+				inContext?.Invoke(context.LoadFromAssemblyName(new AssemblyName("Stubs")));
 				start.GetType("Program").GetMethod("Run").Invoke(null, new object[] { script });
 			}
 		}

@@ -1,5 +1,5 @@
 // Stand-in for Unity's Android bridge (UnityEngine.AndroidJavaClass/AndroidJavaObject): a plain device with no
-// network country and no other apps installed. Objects asked for are blank; strings are empty.
+// network country (GAME_COUNTRY names one, e.g. de) and no other apps installed. Objects asked for are blank; strings are empty.
 using System;
 
 namespace UnityEngine
@@ -10,7 +10,8 @@ namespace UnityEngine
 		public AndroidJavaObject(string name, params object[] args) { m_name = name; }
 
 		public T GetStatic<T>(string field) => Answer<T>(field);
-		public T Call<T>(string method, params object[] args) => method == "getLaunchIntentForPackage" ? default(T) : Answer<T>(method);
+		public T Call<T>(string method, params object[] args) => method == "getLaunchIntentForPackage" ? default(T)
+			: method == "getNetworkCountryIso" ? (T)(object)(Environment.GetEnvironmentVariable("GAME_COUNTRY") ?? "") : Answer<T>(method);
 		public void Call(string method, params object[] args) { }
 
 		static T Answer<T>(string name)

@@ -1,6 +1,7 @@
 // Stand-in for Unity prefabs: a prefab with a plain layout file (Resources/<path>.layout.json) is built from it,
 // any other is a blank placeholder. A layout object's missing references and children are blank too. Layout: {"name", "pos":[x,y,z], "active", "components":{"Type":{"field":value}},
 // "children":[...]}; a string value starting with "/" is a path from the prefab's root to an object of the field's type.
+// A name that is no field sets the component's property of that name (e.g. "UnityEngine.RectTransform": {"localScale": [1.25, 1.25, 1]}).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -21,14 +22,20 @@ namespace UnityEngine
 			{
 				var links = new List<Action<GameObject>>();
 				GameObject root = Build(doc.RootElement, null, links);
+				// The file's values first, then blanks for the references it leaves null (no stray blank children).
+				GameObject[] built = root.GetComponentsInChildren<Transform>(true).Select(t => t.gameObject).ToArray();
+				foreach (GameObject go in built) go.m_placeholder = true;
 				foreach (var link in links) link(root);
+				foreach (GameObject go in built) foreach (Component c in go.m_components.ToArray()) Placeholders.Fill(c, 1);
+				// A reference the file sets to null stays empty, as one left None in the editor.
+				foreach (var link in links) if (s_nulls.Contains(link)) link(root);
 				return root;
 			}
 		}
 
 		static GameObject Build(JsonElement e, Transform parent, List<Action<GameObject>> links)
 		{
-			var go = new GameObject(e.TryGetProperty("name", out JsonElement n) ? n.GetString() : "GameObject", true) { m_placeholder = true, m_layout = true };
+			var go = new GameObject(e.TryGetProperty("name", out JsonElement n) ? n.GetString() : "GameObject", true) { m_layout = true };
 			if (parent != null) { go.transform.m_parent = parent; parent.m_children.Add(go.transform); }
 			if (e.TryGetProperty("pos", out JsonElement p)) go.transform.localPosition = Vec(p);
 			if (e.TryGetProperty("active", out JsonElement a)) go.m_activeSelf = a.GetBoolean();
@@ -40,8 +47,10 @@ namespace UnityEngine
 					foreach (JsonProperty fp in cp.Value.EnumerateObject())
 					{
 						FieldInfo f = t.GetField(fp.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+						PropertyInfo pr = f == null ? t.GetProperty(fp.Name) : null;   // e.g. RectTransform.sizeDelta, localScale
 						JsonElement v = fp.Value.Clone();
-						links.Add(root => f.SetValue(c, Value(v, f.FieldType, root)));
+						links.Add(root => { if (f != null) f.SetValue(c, Value(v, f.FieldType, root)); else pr.SetValue(c, Value(v, pr.PropertyType, root)); });
+						if (v.ValueKind == JsonValueKind.Null) s_nulls.Add(links[links.Count - 1]);
 					}
 				}
 			if (e.TryGetProperty("children", out JsonElement ch))
@@ -49,13 +58,17 @@ namespace UnityEngine
 			return go;
 		}
 
-		static Type FindType(string name) => AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(t => t != null)
+		// The game's and the stand-ins' types as loaded beside this engine (a test runs them in a load context of their own).
+		static Type FindType(string name) => System.Runtime.Loader.AssemblyLoadContext.GetLoadContext(typeof(Layout).Assembly).Assemblies.Select(a => a.GetType(name)).FirstOrDefault(t => t != null)
 			?? throw new ArgumentException("layout: unknown component " + name);
 
 		static Vector3 Vec(JsonElement p) { var v = p.EnumerateArray().Select(x => x.GetSingle()).ToArray(); return new Vector3(v[0], v[1], v.Length > 2 ? v[2] : 0); }
 
+		static readonly HashSet<Action<GameObject>> s_nulls = new HashSet<Action<GameObject>>();
+
 		static object Value(JsonElement v, Type t, GameObject root)
 		{
+			if (v.ValueKind == JsonValueKind.Null) return null;
 			if (v.ValueKind == JsonValueKind.String && v.GetString().StartsWith("/"))
 			{
 				Transform target = root.transform.Find(v.GetString().Substring(1));

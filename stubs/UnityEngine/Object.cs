@@ -205,6 +205,7 @@ namespace UnityEngine
 		public T GetComponentInParent<T>() => m_gameObject.GetComponentInParent<T>();
 		public void SendMessage(string method) { m_gameObject.SendMessage(method); }
 		public void SendMessage(string method, object value) { m_gameObject.SendMessage(method, value); }
+		public void SendMessage(string method, SendMessageOptions options) { m_gameObject.SendMessage(method, options); }
 		public void SendMessage(string method, object value, SendMessageOptions options) { m_gameObject.SendMessage(method, value, options); }
 	}
 

@@ -36,9 +36,17 @@ namespace UnityEngine
 					if (Serialized(f, false) && ft.IsClass && ft.IsSerializable && !ft.IsArray && !ft.IsGenericType && ft != typeof(string)
 						&& !typeof(Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft) && f.GetValue(c) == null && ft.GetConstructor(Type.EmptyTypes) != null)
 						f.SetValue(c, Activator.CreateInstance(ft));
+					// Nor a serialized array or List<T> (hidden ones too): it is empty.
+					else if (Serialized(f, false) && f.GetValue(c) == null && Listable(ft))
+						f.SetValue(c, ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0) : Activator.CreateInstance(ft));
 				}
 		}
 
+		static bool Listable(Type t)
+		{
+			Type e = t.IsArray && t.GetArrayRank() == 1 ? t.GetElementType() : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : null;
+			return e != null && (e.IsValueType || e == typeof(string) || typeof(Object).IsAssignableFrom(e) || e.IsSerializable) && !e.IsArray && !e.IsGenericType;
+		}
 		static bool Blankable(Type t) => typeof(Object).IsAssignableFrom(t) && !t.IsAbstract;
 		static bool Plain(Type t) => t == typeof(string) || t.IsPrimitive;
 

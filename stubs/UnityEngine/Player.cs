@@ -35,8 +35,15 @@ namespace UnityEngine
 			public float rate;
 		}
 
-		/// <summary>The host's scene table: a scene name and the scene script its root object carries.</summary>
-		public static void RegisterScene(string name, Type sceneScript) { s_scenes[name] = sceneScript; }
+		/// <summary>The host's scene table: a scene name and the scene script its root object carries, then the scene's
+		/// other scripts that no field reaches (the game finds them through their static instance()), each built on a
+		/// blank root object of its own before the scene script's.</summary>
+		public static void RegisterScene(string name, Type sceneScript, params Type[] sceneObjects) { s_scenes[name] = sceneScript; s_sceneObjects[name] = sceneObjects; }
+		static readonly Dictionary<string, Type[]> s_sceneObjects = new Dictionary<string, Type[]>();
+		/// <summary>Game scripts that sit on the scene script's own object in the scene (they reach each other by
+		/// GetComponent/SendMessage), added before it.</summary>
+		public static void RegisterSceneRootScripts(string name, params Type[] scripts) { s_rootScripts[name] = scripts; }
+		static readonly Dictionary<string, Type[]> s_rootScripts = new Dictionary<string, Type[]>();
 
 		/// <summary>Steps frames until the given game seconds have passed (unscaled).</summary>
 		public static void Run(float seconds)
@@ -142,12 +149,29 @@ namespace UnityEngine
 			cam.tag = "MainCamera";
 			cam.AddComponent<Camera>();
 			cam.AddComponent<AudioSource>();
-			Type script = s_scenes[name];
-			var root = new GameObject(script.Name);
-			root.m_placeholder = true;
-			root.m_activeSelf = false;
-			root.AddComponent(script);
-			root.SetActive(true);
+			foreach (Type script in s_sceneObjects[name].Append(s_scenes[name]))
+			{
+				// The scene's content a job needs, from a plain layout file Resources/Scenes/<script>.layout.json: the file's
+				// root object is this root (its scripts' fields may be set there, e.g. "/CanvasPopup"), its children the content.
+				GameObject root;
+				if (System.IO.File.Exists(System.IO.Path.Combine(Resources.root, "Scenes", script.Name + ".layout.json")))
+				{
+					GameObject content = Layout.LoadPrefab("Scenes/" + script.Name);
+					content.m_activeSelf = false;
+					root = (GameObject)Clone(content, null, false);
+					root.name = script.Name;
+					root.m_layout = false;
+				}
+				else root = new GameObject(script.Name) { m_activeSelf = false };
+				// All of a root's scripts first, then their blank fields, so that scripts on one object find each other.
+				root.m_placeholder = false;
+				if (script == s_scenes[name] && s_rootScripts.TryGetValue(name, out Type[] shared))
+					foreach (Type t in shared) if (root.GetComponent(t) == null) root.AddComponent(t);
+				if (root.GetComponent(script) == null) root.AddComponent(script);
+				root.m_placeholder = true;
+				foreach (Component c in root.m_components.ToArray()) Placeholders.Fill(c, 1);
+				root.SetActive(true);
+			}
 		}
 
 		internal static object Message(MonoBehaviour mb, string method) => Invoke(mb, Find(mb.GetType(), method, 0), null);
