@@ -769,6 +769,7 @@ public class Globals : StaticObject
         // With no saved value, the device language is used.
         m_selectedLanguage = PlayerPrefs.GetInt("language", (int)Application.systemLanguage);
         m_gameSpeed = PlayerPrefs.GetInt("gameSpeed", 1);
+        m_showMonsterInfo.init("monster", PlayerPrefs.GetString("monster_k"), PlayerPrefs.GetString("monster_v"));
 
         // Sent on every call, with a fixed platform value.
         string eventName = "KgPlayerPrefs";

@@ -54,6 +54,13 @@ public class MonProc : Agent
 		m_unitType = m_isBoss ? E_UNIT_TYPE.BOSS : E_UNIT_TYPE.MONSTER;
 
 		start_path(_pathId, _destination, _path, _strKey, _waveTime, _delay, _ani);
+
+		// A monster met for the first time is marked seen (its book page opens) and listed as new.
+		if (Globals.instance().get_showMonsterInfo(_strKey) == "0")
+		{
+			Globals.instance().set_showMonsterInfo(_strKey, "1");
+			KgGameLogic.instance().m_newMonList.add_new_monster(_strKey);
+		}
 	}
 
 	/// <summary>

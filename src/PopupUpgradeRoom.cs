@@ -131,28 +131,28 @@ public class PopupUpgradeRoom : PopupBase
         m_needItemIcon.texture = BundleManager.instance().load_resource<Texture>
             (("image"), _info.strPicFile, "/03_Item/");
 
-        ItemUserData _data = DataManager.instance().m_userData.find_item(1, "Material");
+        ItemUserData _data = DataManager.instance().m_userData.find_item(1, "Material", true);
         m_needItemCount.text = _data.cnt.ToString();
 
         _info = ItemInfoLoader.instance().find_item_by_id(2, "Material");
         m_needItem2Icon.texture = BundleManager.instance().load_resource<Texture>
             (("image"), _info.strPicFile, "/03_Item/");
 
-        _data = DataManager.instance().m_userData.find_item(2, "Material");
+        _data = DataManager.instance().m_userData.find_item(2, "Material", true);
         m_needItem2Count.text = _data.cnt.ToString();
 
         _info = ItemInfoLoader.instance().find_item_by_id(3, "Material");
         m_needItem3Icon.texture = BundleManager.instance().load_resource<Texture>
             (("image"), _info.strPicFile, "/03_Item/");
 
-        _data = DataManager.instance().m_userData.find_item(3, "Material");
+        _data = DataManager.instance().m_userData.find_item(3, "Material", true);
         m_needItem3Count.text = _data.cnt.ToString();
 
         _info = ItemInfoLoader.instance().find_item_by_id(4, "Material");
         m_needItem4Icon.texture = BundleManager.instance().load_resource<Texture>
             (("image"), _info.strPicFile, "/03_Item/");
 
-        _data = DataManager.instance().m_userData.find_item(4, "Material");
+        _data = DataManager.instance().m_userData.find_item(4, "Material", true);
         m_needItem4Count.text = _data.cnt.ToString();
 
         // Each call ends with on_btn_select_skill, which fills the panel for whichever side
@@ -208,7 +208,7 @@ public class PopupUpgradeRoom : PopupBase
             if (data.needItems.Count > 0)
             {
                 _UpgradeNeedItem item = data.needItems[0];
-                ItemUserData _data = DataManager.instance().m_userData.find_item(item.id, item.type, false);
+                ItemUserData _data = DataManager.instance().m_userData.find_item(item.id, item.type, true);
                 if (_data.cnt < item.amount)
                 {
                     _hasItem = false;
@@ -276,7 +276,7 @@ public class PopupUpgradeRoom : PopupBase
             if (data.needItems.Count > 0)
             {
                 _UpgradeNeedItem item = data.needItems[0];
-                ItemUserData _data = DataManager.instance().m_userData.find_item(item.id, item.type, false);
+                ItemUserData _data = DataManager.instance().m_userData.find_item(item.id, item.type, true);
                 if (_data.cnt < item.amount)
                 {
                     _hasItem = false;
@@ -424,7 +424,7 @@ public class PopupUpgradeRoom : PopupBase
                     }
                     m_towerSkillCash.text = item.amount.ToString();
 
-                    ItemUserData _data = DataManager.instance().m_userData.find_item(item.id, item.type, false);
+                    ItemUserData _data = DataManager.instance().m_userData.find_item(item.id, item.type, true);
                     if (_data.cnt < item.amount)
                     {
                         _hasItem = false;
@@ -557,7 +557,7 @@ public class PopupUpgradeRoom : PopupBase
                     }
                     m_unitSkillCash.text = item.amount.ToString();
 
-                    ItemUserData _data = DataManager.instance().m_userData.find_item(item.id, item.type, false);
+                    ItemUserData _data = DataManager.instance().m_userData.find_item(item.id, item.type, true);
                     if (_data.cnt < item.amount)
                     {
                         _hasItem = false;
@@ -632,28 +632,28 @@ public class PopupUpgradeRoom : PopupBase
             m_needItemIcon.texture = BundleManager.instance().load_resource<Texture>
                 (("image"), _info.strPicFile, "/03_Item/");
 
-            ItemUserData _data = DataManager.instance().m_userData.find_item(1, "Material", false);
+            ItemUserData _data = DataManager.instance().m_userData.find_item(1, "Material", true);
             m_needItemCount.text = _data.cnt.ToString();
 
             _info = ItemInfoLoader.instance().find_item_by_id(2, "Material");
             m_needItem2Icon.texture = BundleManager.instance().load_resource<Texture>
                 (("image"), _info.strPicFile, "/03_Item/");
 
-            _data = DataManager.instance().m_userData.find_item(2, "Material");
+            _data = DataManager.instance().m_userData.find_item(2, "Material", true);
             m_needItem2Count.text = _data.cnt.ToString();
 
             _info = ItemInfoLoader.instance().find_item_by_id(3, "Material");
             m_needItem3Icon.texture = BundleManager.instance().load_resource<Texture>
                 (("image"), _info.strPicFile, "/03_Item/");
 
-            _data = DataManager.instance().m_userData.find_item(3, "Material");
+            _data = DataManager.instance().m_userData.find_item(3, "Material", true);
             m_needItem3Count.text = _data.cnt.ToString();
 
             _info = ItemInfoLoader.instance().find_item_by_id(4, "Material");
             m_needItem4Icon.texture = BundleManager.instance().load_resource<Texture>
                 (("image"), _info.strPicFile, "/03_Item/");
 
-            _data = DataManager.instance().m_userData.find_item(4, "Material");
+            _data = DataManager.instance().m_userData.find_item(4, "Material", true);
             m_needItem4Count.text = _data.cnt.ToString();
         }
 
@@ -677,28 +677,28 @@ public class PopupUpgradeRoom : PopupBase
             m_needItemIcon.texture = BundleManager.instance().load_resource<Texture>
                 (("image"), _info.strPicFile, "/03_Item/");
 
-            ItemUserData _data = DataManager.instance().m_userData.find_item(1, "Material", false);
+            ItemUserData _data = DataManager.instance().m_userData.find_item(1, "Material", true);
             m_needItemCount.text = _data.cnt.ToString();
 
             _info = ItemInfoLoader.instance().find_item_by_id(2, "Material");
             m_needItem2Icon.texture = BundleManager.instance().load_resource<Texture>
                 (("image"), _info.strPicFile, "/03_Item/");
 
-            _data = DataManager.instance().m_userData.find_item(2, "Material");
+            _data = DataManager.instance().m_userData.find_item(2, "Material", true);
             m_needItem2Count.text = _data.cnt.ToString();
 
             _info = ItemInfoLoader.instance().find_item_by_id(3, "Material");
             m_needItem3Icon.texture = BundleManager.instance().load_resource<Texture>
                 (("image"), _info.strPicFile, "/03_Item/");
 
-            _data = DataManager.instance().m_userData.find_item(3, "Material");
+            _data = DataManager.instance().m_userData.find_item(3, "Material", true);
             m_needItem3Count.text = _data.cnt.ToString();
 
             _info = ItemInfoLoader.instance().find_item_by_id(4, "Material");
             m_needItem4Icon.texture = BundleManager.instance().load_resource<Texture>
                 (("image"), _info.strPicFile, "/03_Item/");
 
-            _data = DataManager.instance().m_userData.find_item(4, "Material");
+            _data = DataManager.instance().m_userData.find_item(4, "Material", true);
             m_needItem4Count.text = _data.cnt.ToString();
         }
 

@@ -482,7 +482,7 @@ public class SceneLobby : MonoBehaviour
             if (duration < 0)
             {
                 TickerMessage.instance().add_text(LocalTextLoader.instance().get_string("ads_failed"));
-                PopupManager.instance().Invoke("on_close_one_popup", 1.0f);
+                PopupManager.instance().Invoke("close_one_popup", 1.0f);
                 PopupShop.m_isOpenFreeChest = false;
 
                 yield break;
