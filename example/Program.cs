@@ -5,7 +5,8 @@
 //   click <Component>.<method> [arg] calls what a scene button's listener would, on the live object of that type
 //                                   (or a static method, e.g. SceneManager.LoadScene start); a returned value, or
 //                                   a field or property named instead of a method, is printed: [start] X.y -> value
-//                                   (with an arg, that field or property of the value: click X.transform localScale);
+//                                   (with an arg, that field or property of the value: click X.transform localScale;
+//                                   an array prints its elements);
 //                                   for an object parameter the arg is a scene path (GameObject.Find), a toggle is turned on
 //   touch <x> <y>                   a tap on the touch screen
 //   drag <x1> <y1> <x2> <y2> [<s>]  one finger from the first point to the second over s seconds (0.25)
@@ -135,6 +136,8 @@ public static class Program
 			object value = member is FieldInfo fi ? fi.GetValue(obj) : ((PropertyInfo)member).GetValue(obj);
 			// With an arg, that field or property of the value (e.g. click PinchZoom.transform localPosition).
 			if (arg != null) value = value?.GetType().GetProperty(arg)?.GetValue(value) ?? value?.GetType().GetField(arg)?.GetValue(value);
+			// An array shows its elements (e.g. click BarrackTower.m_assignedTargets).
+			if (value is Array items) value = "[" + string.Join(", ", items.Cast<object>().Select(x => x ?? "null")) + "]";
 			Console.WriteLine("[start] " + target + " -> " + (value?.GetType().GetProperty("text")?.GetValue(value) ?? value));
 			return;
 		}

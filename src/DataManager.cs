@@ -635,6 +635,7 @@ public class DataManager : StaticObject
 		Globals.instance ().Set_firstHeroIndex (m_baseData.firstHero);
 		Globals.instance ().Set_secondHeroIndex (m_baseData.secondHero);
 		Globals.instance ().Set_firstPetIndex (m_baseData.firstPet);
+		Globals.instance ().Set_firstMercenaryIndex (m_baseData.firstMercenary);
 		Globals.instance ().Set_firstHonIndex (m_baseData.firstHon);
 		Globals.instance ().Set_secondHonIndex (m_baseData.secondHon);
 		Globals.instance ().Set_thirdHonIndex (m_baseData.thirdHon);

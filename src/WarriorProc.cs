@@ -216,18 +216,18 @@ public class WarriorProc : Agent
 		{
 			for (int i = 0; i < _points.Length; ++i)
 			{
-				yield return StartCoroutine(co_move_to(_points[i]));
+				yield return co_move_to(_points[i]);
 			}
 		}
 
-		yield return StartCoroutine(co_move_to(m_vStandByPos));
+		yield return co_move_to(m_vStandByPos);
 
 		m_stateSequence.new_state("idle", co_state_idle());
 	}
 
 	protected override IEnumerator co_state_move_back()
 	{
-		yield return StartCoroutine(co_move_to(m_vStandByPos));
+		yield return co_move_to(m_vStandByPos);
 
 		m_stateSequence.new_state("idle", co_state_idle());
 	}
@@ -345,6 +345,10 @@ public class WarriorProc : Agent
 		m_stateSequence.new_state("idle", co_state_idle());
 	}
 
+	/// <summary>
+	/// Run inside the state that walks (yield return co_move_to), so a state that gives way stops its
+	/// walk too, and no walk left behind pulls the soldier against the next one.
+	/// </summary>
 	private IEnumerator co_move_to(Vector3 _pos)
 	{
 		_pos.z = transform.localPosition.z;

@@ -13,6 +13,13 @@ public class StageSelectTests
 		return Start.Run(Start.NewDataDir(), script.ToArray()).Replace("\r", "");
 	}
 
+	/// The start's printed values, in this order (the game's own log lines may come between them).
+	static void InOrder(string log, params string[] lines)
+	{
+		int at = 0;
+		foreach (string line in lines) { at = log.IndexOf("[start] " + line + "\n", at); Assert.True(at >= 0, line + "\n" + log); }
+	}
+
 	[Fact]
 	public void GateOpensStageOneWithItsInfoAndTheChosenTeamPlaysIt()
 	{
@@ -28,20 +35,20 @@ public class StageSelectTests
 			"click Globals.firstHeroIndex", "click Globals.secondHeroIndex", "click Globals.firstMercenaryIndex",
 			"click KgGameLogic.get_stage_level", "click KgGameLogic.m_curHero2", "click KgGameLogic.get_game_gold");
 
-		Assert.Contains("[start] MenuMapGate.m_textMapID -> 1\n[start] MenuMapGate.m_btnBody -> True\n", log);
-		Assert.Contains("[start] PopupMapSelect.m_txtStageLevel -> Stage 1\n[start] PopupMapSelect.m_txtTitle -> Stage 1. The First Road\n", log);
+		InOrder(log, "MenuMapGate.m_textMapID -> 1", "MenuMapGate.m_btnBody -> True",
+			"PopupMapSelect.m_txtStageLevel -> Stage 1", "PopupMapSelect.m_txtTitle -> Stage 1. The First Road");
 		int play = log.IndexOf("[scene] play");
 		Assert.True(play > 0 && log.IndexOf("Loaded Level 1 successed.", play) > 0, log);
-		Assert.Contains("[start] Globals.firstHeroIndex -> 1\n[start] Globals.secondHeroIndex -> 2\n[start] Globals.firstMercenaryIndex -> 1\n", log);
-		// stage 1's data (260 gold) and the second hero on its map
-		Assert.Contains("[start] KgGameLogic.get_stage_level -> 1\n[start] KgGameLogic.m_curHero2 -> hero2(Clone) (GameObject)\n[start] KgGameLogic.get_game_gold -> 260", log);
+		// the team in Globals; stage 1's data (260 gold) and the second hero on its map
+		InOrder(log.Substring(play), "Globals.firstHeroIndex -> 1", "Globals.secondHeroIndex -> 2", "Globals.firstMercenaryIndex -> 1",
+			"KgGameLogic.get_stage_level -> 1", "KgGameLogic.m_curHero2 -> hero2(Clone) (GameObject)", "KgGameLogic.get_game_gold -> 260");
 	}
 
 	[Fact]
 	public void ChoicesTheRulesRefuseLeaveTheTeamAsItWas()
 	{
-		// A new player: hero 1 moved into slot 2 leaves slot 1 empty; difficulty 1 needs
-		// 3 stars; a hon still at level 0 is not put in a slot.
+		// A new player: hero 1 moved into slot 2 leaves slot 1 empty; difficulty 1 (Challenge) needs 3 stars;
+		// a hon still at level 0 is not put in a slot.
 		string log = Run("click MenuMapGate.on_btn_show_map_select",
 			"click PopupMapSelect.on_btn_show_change_hero", "wait 0.1",
 			"click PopupMapSelect.on_btn_select_slot 1", "click PopupMapSelect.on_btn_select_hero " + Popup + "/heroList/1",
@@ -51,9 +58,7 @@ public class StageSelectTests
 			"click PopupMapSelect.on_click_hon_list 2", "click Globals.get_hon_index 1",
 			"click PopupMapSelect.on_btn_play_level", "wait 4", "click Globals.m_eDifficulty");
 
-		Assert.Contains("[start] Globals.firstHeroIndex -> 0\n[start] Globals.secondHeroIndex -> 1\n", log);
-		Assert.Contains("[start] Globals.get_hon_index -> 0\n", log);
+		InOrder(log, "Globals.firstHeroIndex -> 0", "Globals.secondHeroIndex -> 1", "Globals.get_hon_index -> 0", "Globals.m_eDifficulty -> Story");
 		Assert.Contains("Loaded Level 1 successed.", log);
-		Assert.EndsWith("[start] Globals.m_eDifficulty -> Story", log.TrimEnd());
 	}
 }

@@ -42,17 +42,31 @@ public static class Start
 		TextWriter old = Console.Out;
 		var output = new StringWriter();
 		Console.SetOut(output);
+		Exception error = null;
+		// On a thread of its own, so a run that never ends fails its test instead of holding up the others.
+		var run = new System.Threading.Thread(() =>
+		{
+			try
+			{
+				// Numbers print the same on every machine ("n0" gives 100,100,100).
+				System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
+				var context = new Fresh();
+				using (context.EnterContextualReflection())
+				{
+					Assembly start = context.LoadFromAssemblyName(new AssemblyName("Example"));
+					inContext?.Invoke(context.LoadFromAssemblyName(new AssemblyName("Stubs")));
+					start.GetType("Program").GetMethod("Run").Invoke(null, new object[] { script });
+				}
+			}
+			catch (Exception e) { error = e; }
+		}) { IsBackground = true };
 		try
 		{
-			var context = new Fresh();
-			using (context.EnterContextualReflection())
-			{
-				Assembly start = context.LoadFromAssemblyName(new AssemblyName("Example"));
-				inContext?.Invoke(context.LoadFromAssemblyName(new AssemblyName("Stubs")));
-				start.GetType("Program").GetMethod("Run").Invoke(null, new object[] { script });
-			}
+			run.Start();
+			if (!run.Join(TimeSpan.FromMinutes(3))) throw new TimeoutException("The run did not end. It printed:\n" + output);
 		}
 		finally { Console.SetOut(old); }
+		if (error != null) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
 		return output.ToString();
 	}
 }
