@@ -87,6 +87,8 @@ namespace UnityEngine
 			if (typeof(Component).IsAssignableFrom(t))
 			{
 				if (typeof(Transform).IsAssignableFrom(t)) return Child(owner.transform, name).transform;
+				// A link to another of the owner's own kind (a popup's child popup) is set by the game, not the scene.
+				if (t.IsInstanceOfType(owner)) return null;
 				// A reference to the scene's own game object of that type, where the tree already has one.
 				if (single && t.Assembly != typeof(Object).Assembly)
 					foreach (Component existing in owner.transform.root.gameObject.GetComponentsInChildren<Component>(true))
