@@ -29,7 +29,9 @@ public static class Program
 	public static int Main(string[] args)
 	{
 		string[] script = args.Length > 0 ? File.ReadAllLines(args[0])
-			: Console.IsInputRedirected ? Console.In.ReadToEnd().Split('\n') : new[] { "wait 10" };
+			: Console.IsInputRedirected ? Console.In.ReadToEnd().Split('\n') : new string[0];
+		// No script: the start runs ten seconds, from the logo to the lobby.
+		if (!script.Any(l => l.Trim().Length > 0 && !l.Trim().StartsWith("#"))) script = new[] { "wait 10" };
 		// GAME_STUB_SERVERS=<port>: the coupon and reward servers' stand-in answers on 127.0.0.1:<port>, and the game's hosts go there.
 		string port = Environment.GetEnvironmentVariable("GAME_STUB_SERVERS");
 		if (!string.IsNullOrEmpty(port)) Environment.SetEnvironmentVariable("GAME_SERVER_HOSTS", StubServers.Start(int.Parse(port)).hostsSetting);
