@@ -430,7 +430,7 @@ public class PopupShop : PopupBase
 			{
 				TickerMessage.instance().add_text(LocalTextLoader.instance().get_string("ads_failed"));
 				// The popup closes after a 1 second delay, so the failure ticker is seen first.
-				PopupManager.instance().Invoke("on_close_one_popup", 1f);
+				PopupManager.instance().Invoke("close_one_popup", 1f);
 				m_isOpenFreeChest = false;
 				yield break;
 			}
