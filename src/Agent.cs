@@ -514,6 +514,49 @@ public class Agent : KgUnit
         return m_target;
     }
 
+    /// <summary>
+    /// The first live target the skill found, or null.
+    /// </summary>
+    protected Agent get_first_target(ref _AgentSkill skill)
+    {
+        if (null == skill.mainTarget.curTarget)
+        {
+            return null;
+        }
+
+        for (int i = 0; i < skill.mainTarget.curTarget.Count; ++i)
+        {
+            if (is_valid(skill.mainTarget.curTarget[i]))
+            {
+                return skill.mainTarget.curTarget[i];
+            }
+        }
+
+        return null;
+    }
+
+    /// <summary>
+    /// Holds m_isCoolTime for _time seconds at this unit's time scale.
+    /// </summary>
+    protected void start_cool_time(float _time)
+    {
+        if (null != m_tweenCoolTime)
+        {
+            m_tweenCoolTime.Kill(false);
+        }
+
+        m_isCoolTime = true;
+        m_tweenCoolTime = DOVirtual.DelayedCall(_time, () =>
+        {
+            m_isCoolTime = false;
+        }).OnComplete(() =>
+        {
+            m_tweenCoolTime = null;
+        });
+
+        m_tweenCoolTime.timeScale = timeScale;
+    }
+
     public void set_target(Agent _target)
     {
         // A target on this unit's own side is ignored. Passing null throws here.

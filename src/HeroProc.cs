@@ -52,23 +52,7 @@ public class HeroProc : WarriorProc
 	public override void init_data(string strKey, bool _simulate = false)
 	{
 		base.init_data(strKey, _simulate);
-
-		if (null == m_data.growth)
-		{
-			return;
-		}
-
-		// The body takes the growth of its level; attack growth comes in through the skills' growth
-		// tables at m_nGrowthLevel (Agent.calc_damage), so it is not added twice.
-		_UnitStat stat = m_data.stat;
-		m_data.add_growth_data(ref stat, m_nGrowthLevel);
-		stat.fAp = m_data.stat.fAp;
-		stat.fApMax = m_data.stat.fApMax;
-		stat.fMap = m_data.stat.fMap;
-		stat.fMapMax = m_data.stat.fMapMax;
-
-		m_unitStat = stat;
-		m_unitStat.copy_data(ref m_curData, m_nLevel);
+		add_body_growth();
 	}
 
 	public void set_select_effect(bool _select)

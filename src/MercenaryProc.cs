@@ -41,23 +41,7 @@ public class MercenaryProc : WarriorProc
 		}
 
 		base.init_data(strKey, _simulate);
-
-		if (null == m_data.growth)
-		{
-			return;
-		}
-
-		// Attack growth comes in through the skills' growth tables at m_nGrowthLevel
-		// (Agent.calc_damage), so only the body takes it here.
-		_UnitStat stat = m_data.stat;
-		m_data.add_growth_data(ref stat, m_nGrowthLevel);
-		stat.fAp = m_data.stat.fAp;
-		stat.fApMax = m_data.stat.fApMax;
-		stat.fMap = m_data.stat.fMap;
-		stat.fMapMax = m_data.stat.fMapMax;
-
-		m_unitStat = stat;
-		m_unitStat.copy_data(ref m_curData, m_nLevel);
+		add_body_growth();
 	}
 
 	private IEnumerator co_life_time(float _lifeTime)

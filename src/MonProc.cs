@@ -436,24 +436,6 @@ public class MonProc : Agent
 		return Vector2.Distance(transform.localPosition, target.transform.localPosition) <= c_fMeleeReach;
 	}
 
-	private Agent get_first_target(ref _AgentSkill skill)
-	{
-		if (null == skill.mainTarget.curTarget)
-		{
-			return null;
-		}
-
-		for (int i = 0; i < skill.mainTarget.curTarget.Count; ++i)
-		{
-			if (is_valid(skill.mainTarget.curTarget[i]))
-			{
-				return skill.mainTarget.curTarget[i];
-			}
-		}
-
-		return null;
-	}
-
 	/// <summary>
 	/// A skill with a launcher shoots its target; any other hits its targets with the func its
 	/// bullet names, as a landed projectile does.
@@ -473,24 +455,5 @@ public class MonProc : Agent
 		{
 			fn_melee(ref skill, skill.bullet);
 		}
-	}
-
-	private void start_cool_time(float _time)
-	{
-		if (null != m_tweenCoolTime)
-		{
-			m_tweenCoolTime.Kill(false);
-		}
-
-		m_isCoolTime = true;
-		m_tweenCoolTime = DOVirtual.DelayedCall(_time, () =>
-		{
-			m_isCoolTime = false;
-		}).OnComplete(() =>
-		{
-			m_tweenCoolTime = null;
-		});
-
-		m_tweenCoolTime.timeScale = timeScale;
 	}
 }

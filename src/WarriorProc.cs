@@ -369,6 +369,28 @@ public class WarriorProc : Agent
 		set_ani(m_idle, true);
 	}
 
+	/// <summary>
+	/// The body takes the growth of m_nGrowthLevel (heroes and mercenaries); attack growth comes in
+	/// through the skills' growth tables at that level (Agent.calc_damage), so it is not added twice.
+	/// </summary>
+	protected void add_body_growth()
+	{
+		if (null == m_data.growth)
+		{
+			return;
+		}
+
+		_UnitStat stat = m_data.stat;
+		m_data.add_growth_data(ref stat, m_nGrowthLevel);
+		stat.fAp = m_data.stat.fAp;
+		stat.fApMax = m_data.stat.fApMax;
+		stat.fMap = m_data.stat.fMap;
+		stat.fMapMax = m_data.stat.fMapMax;
+
+		m_unitStat = stat;
+		m_unitStat.copy_data(ref m_curData, m_nLevel);
+	}
+
 	private Vector3 move_towards(Vector3 _pos, float _step)
 	{
 		float fDistance = Vector3.Distance(transform.localPosition, _pos);
@@ -388,24 +410,6 @@ public class WarriorProc : Agent
 		}
 
 		return null != get_first_target(ref skill);
-	}
-
-	private Agent get_first_target(ref _AgentSkill skill)
-	{
-		if (null == skill.mainTarget.curTarget)
-		{
-			return null;
-		}
-
-		for (int i = 0; i < skill.mainTarget.curTarget.Count; ++i)
-		{
-			if (is_valid(skill.mainTarget.curTarget[i]))
-			{
-				return skill.mainTarget.curTarget[i];
-			}
-		}
-
-		return null;
 	}
 
 	/// <summary>
@@ -454,24 +458,5 @@ public class WarriorProc : Agent
 		{
 			fn_melee(ref skill, skill.bullet);
 		}
-	}
-
-	private void start_cool_time(float _time)
-	{
-		if (null != m_tweenCoolTime)
-		{
-			m_tweenCoolTime.Kill(false);
-		}
-
-		m_isCoolTime = true;
-		m_tweenCoolTime = DOVirtual.DelayedCall(_time, () =>
-		{
-			m_isCoolTime = false;
-		}).OnComplete(() =>
-		{
-			m_tweenCoolTime = null;
-		});
-
-		m_tweenCoolTime.timeScale = timeScale;
 	}
 }
