@@ -18,16 +18,6 @@ public class HeroTests
 	/// (x, y) is on the screen at (x + 800, y + 80) on stage 1.
 	static string Run(params string[] steps) => Start.Run(Start.NewDataDir(), ToStageOne.Concat(steps).ToArray()).Replace("\r", "");
 
-	/// The start's printed values, in this order.
-	static void InOrder(string log, params string[] lines)
-	{
-		int at = 0;
-		foreach (string line in lines) { at = log.IndexOf("[start] " + line + "\n", at); Assert.True(at >= 0, line + "\n" + log); at++; }
-	}
-
-	static int[] Values(string log, string member) => log.Split('\n').Where(l => l.StartsWith("[start] " + member + " -> "))
-		.Select(l => int.Parse(l.Split(" -> ")[1])).ToArray();
-
 	[Fact]
 	public void HeroesWalkFightAndCastAHonIsSummonedAndAnItemAndTheMercenaryAreUsed()
 	{
@@ -55,7 +45,7 @@ public class HeroTests
 			"wait 15", "click BltTrap.transform localPosition", "click HeroProc.m_nExp");
 
 		// the heroes on the map; hero 1 on hero spot 1 (map (140, 10) x 1.25)
-		InOrder(log, "KgGameLogic.m_curHero -> hero1(Clone) (GameObject)", "KgGameLogic.m_curHero2 -> hero2(Clone) (GameObject)",
+		Start.InOrder(log, "KgGameLogic.m_curHero -> hero1(Clone) (GameObject)", "KgGameLogic.m_curHero2 -> hero2(Clone) (GameObject)",
 			"HeroProc.transform -> (175.0, 12.5, 0.0)", "Agent.s_listAlly -> 2",
 			"HeroProc.get_sequence_state_name -> move", "HeroProc.transform -> (-125.0, 176.0, 0.0)", "HeroProc.get_sequence_state_name -> idle",
 			"ScenePlay.m_txtHonCost -> 1", "HonSlot.m_button -> True", "KgGameLogic.m_selectedHon -> mon1", "ScenePlay.m_txtHonCost -> 0", "Agent.s_listAlly -> 3",
@@ -65,11 +55,11 @@ public class HeroTests
 			"MercenaryProc.m_strDataKey -> mer1",
 			// the trap has gone off
 			"no live BltTrap.transform");
-		int[] gold = Values(log, "KgGameLogic.get_game_gold");
+		int[] gold = Start.Values(log, "KgGameLogic.get_game_gold");
 		// AddGold's 200 (a kill may pay a little more meanwhile)
 		Assert.True(gold[1] - gold[0] >= 200 && gold[1] - gold[0] <= 224, log);
 		// hero 1 has fought: its exp comes from its kills
-		Assert.True(Values(log, "HeroProc.m_nExp").Last() > 0, log);
+		Assert.True(Start.Values(log, "HeroProc.m_nExp").Last() > 0, log);
 	}
 
 	[Fact]
@@ -86,7 +76,7 @@ public class HeroTests
 			"click KgGameLogic.get_game_gold", Item, "click KgGameLogic.get_touch_mode", Item, "click KgGameLogic.get_touch_mode",
 			"touch 700 300", "wait 1.5", "click KgGameLogic.get_game_gold");
 
-		InOrder(log, "KgGameLogic.get_touch_mode -> EWAIT_HERO_MOVE", "HeroProc.transform -> (175.0, 12.5, 0.0)", "HeroProc.get_sequence_state_name -> idle",
+		Start.InOrder(log, "KgGameLogic.get_touch_mode -> EWAIT_HERO_MOVE", "HeroProc.transform -> (175.0, 12.5, 0.0)", "HeroProc.get_sequence_state_name -> idle",
 			"KgGameLogic.m_selectedHon -> ", "ScenePlay.m_txtHonCost -> 0", "HeroProc.get_sequence_state_name -> idle",
 			"KgGameLogic.get_game_gold -> 260", "KgGameLogic.get_touch_mode -> EWAIT_ADD_GOLD", "KgGameLogic.get_touch_mode -> EWAIT_NONE",
 			"KgGameLogic.get_game_gold -> 260");

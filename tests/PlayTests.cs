@@ -11,15 +11,6 @@ public class PlayTests
 
 	static string Run(string dataDir, params string[] steps) => Start.Run(dataDir, ToStageOne.Concat(steps).ToArray()).Replace("\r", "");
 
-	/// The start's printed values, in this order (the game's own log lines may come between them).
-	static void InOrder(string log, params string[] lines)
-	{
-		int at = 0;
-		foreach (string line in lines) { at = log.IndexOf("[start] " + line + "\n", at); Assert.True(at >= 0, line + "\n" + log); }
-	}
-
-	static int Value(string log, string member) => int.Parse(log.Split('\n').Last(l => l.StartsWith("[start] " + member + " -> ")).Split(" -> ")[1]);
-
 	static string[] Build(string tower, int site) => new[] { "click ScenePlay.menu_callback ScenePlay/sceneRoot/CanvasLevel_1(Clone)/btnSites/btnSite" + site,
 		"wait 0.5", "click PopupTowerBuild.on_btn_" + tower, "click PopupTowerBuild.on_btn_" + tower, "wait 0.5" };
 
@@ -34,11 +25,11 @@ public class PlayTests
 			"click Globals.get_clear_state_star 1", "click Globals.curGold",
 			"wait 4", "click PopupWin.on_btn_quit_game", "wait 5", "click Globals.m_level" }).ToArray()).Replace("\r", "");
 
-		InOrder(log, "Agent.s_listTower -> 3", "PopupManager.curPopup -> popupWin (GameObject)");
+		Start.InOrder(log, "Agent.s_listTower -> 3", "PopupManager.curPopup -> popupWin (GameObject)");
 		// stars from the lives left (star3 = 18, star2 = 10 in the stage data); the first clear pays 150 gold
-		int life = Value(log, "KgGameLogic.m_curGameLife"), stars = Value(log, "KgGameLogic.m_cntClearStar");
+		int life = Start.Values(log, "KgGameLogic.m_curGameLife").Last(), stars = Start.Values(log, "KgGameLogic.m_cntClearStar").Last();
 		Assert.True(life > 0 && stars == (life >= 18 ? 3 : life >= 10 ? 2 : 1), log);
-		InOrder(log, "KgGameLogic.m_firstRewards -> 3", "Globals.get_clear_state_star -> " + stars, "Globals.curGold -> 150",
+		Start.InOrder(log, "KgGameLogic.m_firstRewards -> 3", "Globals.get_clear_state_star -> " + stars, "Globals.curGold -> 150",
 			// back in the lobby the next stage is the one picked
 			"Globals.m_level -> 2");
 
@@ -47,10 +38,10 @@ public class PlayTests
 			"click PopupMapSelect.on_btn_play_level", "wait 5", "click ScenePlay.on_btn_start_wave true", "wait 250",
 			"click KgGameLogic.m_curGameLife", "click KgGameLogic.s_isGameOver", "click PopupManager.curPopup",
 			"key Escape", "click PopupManager.curPopup", "click Globals.get_clear_state_star 2").Replace("\r", "");
-		InOrder(log, "Globals.get_clear_state_star -> " + stars, "PopupMapSelect.m_txtStageLevel -> Stage 2");
+		Start.InOrder(log, "Globals.get_clear_state_star -> " + stars, "PopupMapSelect.m_txtStageLevel -> Stage 2");
 		Assert.Contains("Loaded Level 2 successed.", log);
 		// the back key leaves the result up; nothing is saved for a lost stage
-		InOrder(log, "KgGameLogic.m_curGameLife -> 0", "KgGameLogic.s_isGameOver -> True", "PopupManager.curPopup -> popupLose (GameObject)",
+		Start.InOrder(log, "KgGameLogic.m_curGameLife -> 0", "KgGameLogic.s_isGameOver -> True", "PopupManager.curPopup -> popupLose (GameObject)",
 			"PopupManager.curPopup -> popupLose (GameObject)", "Globals.get_clear_state_star -> 0");
 	}
 
@@ -71,13 +62,13 @@ public class PlayTests
 			"click KgGameLogic.m_idxCurWave", "click KgGameLogic.get_game_gold", "click MonProc.s_listMonster Count");
 
 		// the call came 4.5 s into the 20 s countdown: (int)(0.775 * 3 gold/s * 20 s) = 46
-		InOrder(log, "KgGameLogic.get_game_gold -> 260", "KgGameLogic.m_idxCurWave -> 1", "KgGameLogic.get_game_gold -> 306", "ScenePlay.m_waveCount -> 2/5",
+		Start.InOrder(log, "KgGameLogic.get_game_gold -> 260", "KgGameLogic.m_idxCurWave -> 1", "KgGameLogic.get_game_gold -> 306", "ScenePlay.m_waveCount -> 2/5",
 			"ScenePlay.m_game_speed -> X2", "KgGameLogic.get_game_speed -> 1.5", "KgGameLogic.get_game_speed -> 1",
 			"PopupManager.curPopup -> popupPause (GameObject)", "KgGameLogic.is_game_paused -> True", "KgGameLogic.m_idxCurWave -> 1", "KgGameLogic.m_curGameLife -> 20",
 			"KgGameLogic.is_game_paused -> False", "KgGameLogic.m_idxCurWave -> 2");
 		// the restart builds the stage anew
 		int restart = log.LastIndexOf("[scene] play");
 		Assert.True(log.IndexOf("Loaded Level 1 successed.", restart) > 0, log);
-		InOrder(log.Substring(restart), "KgGameLogic.m_idxCurWave -> 0", "KgGameLogic.get_game_gold -> 260", "MonProc.s_listMonster -> 0");
+		Start.InOrder(log.Substring(restart), "KgGameLogic.m_idxCurWave -> 0", "KgGameLogic.get_game_gold -> 260", "MonProc.s_listMonster -> 0");
 	}
 }

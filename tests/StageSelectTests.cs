@@ -13,13 +13,6 @@ public class StageSelectTests
 		return Start.Run(Start.NewDataDir(), script.ToArray()).Replace("\r", "");
 	}
 
-	/// The start's printed values, in this order (the game's own log lines may come between them).
-	static void InOrder(string log, params string[] lines)
-	{
-		int at = 0;
-		foreach (string line in lines) { at = log.IndexOf("[start] " + line + "\n", at); Assert.True(at >= 0, line + "\n" + log); }
-	}
-
 	[Fact]
 	public void GateOpensStageOneWithItsInfoAndTheChosenTeamPlaysIt()
 	{
@@ -35,12 +28,12 @@ public class StageSelectTests
 			"click Globals.firstHeroIndex", "click Globals.secondHeroIndex", "click Globals.firstMercenaryIndex",
 			"click KgGameLogic.get_stage_level", "click KgGameLogic.m_curHero2", "click KgGameLogic.get_game_gold");
 
-		InOrder(log, "MenuMapGate.m_textMapID -> 1", "MenuMapGate.m_btnBody -> True",
+		Start.InOrder(log, "MenuMapGate.m_textMapID -> 1", "MenuMapGate.m_btnBody -> True",
 			"PopupMapSelect.m_txtStageLevel -> Stage 1", "PopupMapSelect.m_txtTitle -> Stage 1. The First Road");
 		int play = log.IndexOf("[scene] play");
 		Assert.True(play > 0 && log.IndexOf("Loaded Level 1 successed.", play) > 0, log);
 		// the team in Globals; stage 1's data (260 gold) and the second hero on its map
-		InOrder(log.Substring(play), "Globals.firstHeroIndex -> 1", "Globals.secondHeroIndex -> 2", "Globals.firstMercenaryIndex -> 1",
+		Start.InOrder(log.Substring(play), "Globals.firstHeroIndex -> 1", "Globals.secondHeroIndex -> 2", "Globals.firstMercenaryIndex -> 1",
 			"KgGameLogic.get_stage_level -> 1", "KgGameLogic.m_curHero2 -> hero2(Clone) (GameObject)", "KgGameLogic.get_game_gold -> 260");
 	}
 
@@ -58,7 +51,7 @@ public class StageSelectTests
 			"click PopupMapSelect.on_click_hon_list 2", "click Globals.get_hon_index 1",
 			"click PopupMapSelect.on_btn_play_level", "wait 4", "click Globals.m_eDifficulty");
 
-		InOrder(log, "Globals.firstHeroIndex -> 0", "Globals.secondHeroIndex -> 1", "Globals.get_hon_index -> 0", "Globals.m_eDifficulty -> Story");
+		Start.InOrder(log, "Globals.firstHeroIndex -> 0", "Globals.secondHeroIndex -> 1", "Globals.get_hon_index -> 0", "Globals.m_eDifficulty -> Story");
 		Assert.Contains("Loaded Level 1 successed.", log);
 	}
 }

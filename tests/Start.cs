@@ -69,4 +69,16 @@ public static class Start
 		if (error != null) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
 		return output.ToString();
 	}
+
+	/// <summary>The start's printed values ("[start] X.y -> v" lines), each after the one before; the game's own log
+	/// lines may come between them.</summary>
+	public static void InOrder(string log, params string[] lines)
+	{
+		int at = 0;
+		foreach (string line in lines) { at = log.IndexOf("[start] " + line + "\n", at); Assert.True(at >= 0, line + "\n" + log); at++; }
+	}
+
+	/// <summary>The whole numbers printed for a member, in order.</summary>
+	public static int[] Values(string log, string member) => log.Split('\n').Where(l => l.StartsWith("[start] " + member + " -> "))
+		.Select(l => int.Parse(l.Split(" -> ")[1])).ToArray();
 }

@@ -33,17 +33,6 @@ public class TowerTests
 
 	static string Run(params IEnumerable<string>[] parts) => Start.Run(Start.NewDataDir(), parts.SelectMany(p => p).ToArray()).Replace("\r", "");
 
-	/// The start's printed values, in this order.
-	static void InOrder(string log, params string[] lines)
-	{
-		int at = 0;
-		foreach (string line in lines) { at = log.IndexOf("[start] " + line + "\n", at); Assert.True(at >= 0, line + "\n" + log); at++; }
-	}
-
-	/// The values printed for a member, in order.
-	static int[] Values(string log, string member) => log.Split('\n').Where(l => l.StartsWith("[start] " + member + " -> "))
-		.Select(l => int.Parse(l.Split(" -> ")[1])).ToArray();
-
 	[Fact]
 	public void TowersKillForGoldBarrackSoldiersHoldAndTheUpgradePopupUpgradesBuysASkillAndSells()
 	{
@@ -65,21 +54,21 @@ public class TowerTests
 			new[] { "wait 150", "click PopupManager.curPopup" });
 
 		// the spot opens the build popup; the archer costs 70 and the cannon 125
-		InOrder(log, "KgGameLogic.get_game_gold -> 260", "PopupManager.curPopup -> popupSite_build (GameObject)",
+		Start.InOrder(log, "KgGameLogic.get_game_gold -> 260", "PopupManager.curPopup -> popupSite_build (GameObject)",
 			"KgGameLogic.get_game_gold -> 190", "KgGameLogic.get_game_gold -> 65", "KgGameLogic.get_game_gold -> 265",
 			// barrack 70, magic 100; the barrack's three soldiers come out, and take on the monsters that reach them
 			"KgGameLogic.get_game_gold -> 95", "BarrackTower.m_warriors -> [war1(Clone) (WarriorProc), war1(Clone) (WarriorProc), war1(Clone) (WarriorProc)]");
 		Assert.Contains(log.Split('\n'), l => l.StartsWith("[start] BarrackTower.m_assignedTargets -> [mon"));
 		// every kind of tower has killed (a tower's exp comes only from its kills), and the kills paid gold
-		int[] gold = Values(log, "KgGameLogic.get_game_gold");
-		Assert.True(Values(log, "ArcherTower.m_nExp")[0] > 0 && Values(log, "CannonTower.m_nExp")[0] > 0 && Values(log, "MagicTower.m_nExp")[0] > 0, log);
+		int[] gold = Start.Values(log, "KgGameLogic.get_game_gold");
+		Assert.True(Start.Values(log, "ArcherTower.m_nExp")[0] > 0 && Start.Values(log, "CannonTower.m_nExp")[0] > 0 && Start.Values(log, "MagicTower.m_nExp")[0] > 0, log);
 		Assert.True(gold[5] > gold[4], log);
 		// then, while the battle goes on (a kill may pay up to 24 more meanwhile): +200 from the item, the cannon
 		// sells for 90 after wave 1, AT_2 costs 110, AT_4 180 and the skill 100
 		int[] change = { 200, 90, -110, -180, -100 };
 		for (int i = 0; i < change.Length; i++)
 			Assert.True(gold[6 + i] - gold[5 + i] >= change[i] && gold[6 + i] - gold[5 + i] <= change[i] + 24, i + "\n" + log);
-		InOrder(log, "PopupTowerUpgrade.m_txtSellPrice -> +90", "ArcherTower.m_strDataKey -> AT_2", "ArcherTower.m_strDataKey -> AT_4",
+		Start.InOrder(log, "PopupTowerUpgrade.m_txtSellPrice -> +90", "ArcherTower.m_strDataKey -> AT_2", "ArcherTower.m_strDataKey -> AT_4",
 			// the skill (at4_s1_1, critical up) raises the critical rate by its 10 (x100 as stored)
 			"ArcherTower.m_curData -> 1000", "ArcherTower.m_curData -> 1010",
 			// the stage is won by the game's rules
@@ -103,10 +92,10 @@ public class TowerTests
 			Twice("CT_1", "on_btn_sell").Take(3), new[] { "click PopupTowerUpgrade.m_txtSellPrice" }, Twice("CT_1", "on_btn_sell").Skip(3),
 			new[] { "click KgGameLogic.get_game_gold", "click Agent.s_listTower Count" });
 
-		InOrder(log, "KgGameLogic.get_game_gold -> 260", "Agent.s_listTower -> 0", "KgGameLogic.get_game_gold -> 160", "Agent.s_listTower -> 1",
+		Start.InOrder(log, "KgGameLogic.get_game_gold -> 260", "Agent.s_listTower -> 0", "KgGameLogic.get_game_gold -> 160", "Agent.s_listTower -> 1",
 			"PopupTowerUpgrade.m_txtSellPrice -> +100", "KgGameLogic.get_game_gold -> 260", "Agent.s_listTower -> 0",
 			"KgGameLogic.get_game_gold -> 10", "Agent.s_listTower -> 2", "PopupTowerUpgrade.m_txtSellPrice -> +90", "Agent.s_listTower -> 1");
-		int[] gold = Values(log, "KgGameLogic.get_game_gold");
+		int[] gold = Start.Values(log, "KgGameLogic.get_game_gold");
 		// the sale pays 90 on top of what wave 1's kills paid
 		Assert.True(gold.Last() >= 100, log);
 	}
