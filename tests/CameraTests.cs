@@ -9,7 +9,7 @@ public class CameraTests
 	public void PinchZoomsThePlayMapWithinItsBoundsAndADragMovesIt()
 	{
 		const string map = "click KgGameLogic.m_sceneRoot localScale", at = "click KgGameLogic.m_sceneRoot localPosition";
-		string log = Start.Run(Start.NewDataDir(), "wait 8", "click SceneLobby.on_show_map_selected 1", "click PopupMapSelect.on_btn_play_level", "wait 6",
+		string log = Start.Run(Start.ReturningPlayer(), "wait 8", "click SceneLobby.on_show_map_selected 1", "click PopupMapSelect.on_btn_play_level", "wait 6",
 			"pinch 640 360 200 328", map, "pinch 640 360 200 900", map,
 			"click ScenePlay.menu_callback ScenePlay/sceneRoot/CanvasLevel_1(Clone)/btnSites/btnSite5", "wait 1", at, "drag 700 300 600 350", at,
 			"click ScenePlay.on_btn_close_all", "pinch 640 360 900 100", map, at);

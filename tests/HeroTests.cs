@@ -16,7 +16,7 @@ public class HeroTests
 
 	/// Taps are screen points: the camera looks at the map's scene root, so a point of the battle layer at local
 	/// (x, y) is on the screen at (x + 800, y + 80) on stage 1.
-	static string Run(params string[] steps) => Start.Run(Start.NewDataDir(), ToStageOne.Concat(steps).ToArray()).Replace("\r", "");
+	static string Run(params string[] steps) => Start.Run(Start.ReturningPlayer(), ToStageOne.Concat(steps).ToArray()).Replace("\r", "");
 
 	[Fact]
 	public void HeroesWalkFightAndCastAHonIsSummonedAndAnItemAndTheMercenaryAreUsed()

@@ -18,7 +18,7 @@ public class PlayTests
 	public void StageOneIsWonAndSavedThenStageTwoOpensAndIsLost()
 	{
 		// Stage 1 with an archer, a magic tower and an archer beside the road, at speed x2 (1.5).
-		string dir = Start.NewDataDir();
+		string dir = Start.ReturningPlayer();
 		string log = Start.Run(dir, ToStageOne.Take(5).Concat(Build("archor", 3)).Concat(Build("magic", 4)).Concat(Build("archor", 5)).Concat(new[] {
 			"click Agent.s_listTower Count", "click ScenePlay.on_btn_start_wave true", "click ScenePlay.on_btn_play_speed", "wait 180",
 			"click PopupManager.curPopup", "click KgGameLogic.m_curGameLife", "click KgGameLogic.m_cntClearStar", "click KgGameLogic.m_firstRewards Count",
@@ -48,7 +48,7 @@ public class PlayTests
 	[Fact]
 	public void EarlyCallPaysGoldAndSpeedPauseResumeAndRestartWork()
 	{
-		string log = Run(Start.NewDataDir(),
+		string log = Run(Start.ReturningPlayer(),
 			// wave 1's last monster is out at 5.5 s; 2 s later the next wave's 20 s countdown starts
 			"wait 12", "click KgGameLogic.get_game_gold", "click KgGameLogic.m_idxCurWave", "click ScenePlay.on_btn_start_wave true", "wait 1.5",
 			"click KgGameLogic.get_game_gold", "click ScenePlay.m_waveCount",

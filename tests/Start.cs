@@ -32,6 +32,15 @@ public static class Start
 		return dir;
 	}
 
+	/// <summary>A data folder whose player has already been made by a first run. A new player seeds Random from the
+	/// clock (DataManager); a returning one keeps the engine's fixed seed, so a battle plays the same every time.</summary>
+	public static string ReturningPlayer()
+	{
+		string dir = NewDataDir();
+		Run(dir, "wait 1");
+		return dir;
+	}
+
 	public static string Run(string dataDir, params string[] script) { return Run(dataDir, null, script); }
 
 	/// <summary>As Run, but first runs the test's own code in the fresh context: it gets that context's stand-ins

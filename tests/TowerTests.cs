@@ -31,7 +31,7 @@ public class TowerTests
 	static string[] Twice(string tower, string button) => new[] { "click ScenePlay.menu_callback " + Towers + tower + "(Clone)/front/btnTower", "wait 0.5",
 		"click PopupTowerUpgrade." + button, "wait 0.5", "click PopupTowerUpgrade." + button, "wait 1.5" };
 
-	static string Run(params IEnumerable<string>[] parts) => Start.Run(Start.NewDataDir(), parts.SelectMany(p => p).ToArray()).Replace("\r", "");
+	static string Run(params IEnumerable<string>[] parts) => Start.Run(Start.ReturningPlayer(), parts.SelectMany(p => p).ToArray()).Replace("\r", "");
 
 	[Fact]
 	public void TowersKillForGoldBarrackSoldiersHoldAndTheUpgradePopupUpgradesBuysASkillAndSells()
