@@ -71,4 +71,14 @@ public class PlayTests
 		Assert.True(log.IndexOf("Loaded Level 1 successed.", restart) > 0, log);
 		Start.InOrder(log.Substring(restart), "KgGameLogic.m_idxCurWave -> 0", "KgGameLogic.get_game_gold -> 260", "MonProc.s_listMonster -> 0");
 	}
+
+	[Fact]
+	public void InfinityModePlaysItsWavesOnItsOwnMapToTheEnd()
+	{
+		string log = Start.Run(Start.NewDataDir(), "wait 8", "click SceneLobby.on_btn_infinity_mode", "wait 5", "click KgGameLogic.m_mapCanvas",
+			"click ScenePlay.on_btn_start_wave true", "wait 300", "click KgGameLogic.m_idxCurWave", "click KgGameLogic.s_isGameOver", "click PopupManager.curPopup").Replace("\r", "");
+		Start.InOrder(log, "KgGameLogic.m_mapCanvas -> CanvasLevel_infinity(Clone) (GameObject)");
+		Assert.True(Start.Values(log, "KgGameLogic.m_idxCurWave").Last() > 1, log);
+		Assert.Matches(@"\[start\] KgGameLogic.s_isGameOver -> True\n\[start\] PopupManager.curPopup -> popup(Win|Lose) ", log);
+	}
 }

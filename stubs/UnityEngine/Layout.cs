@@ -1,6 +1,6 @@
 // Stand-in for Unity prefabs: a prefab with a plain layout file (Resources/<path>.layout.json) is built from it,
 // any other is a blank placeholder. A layout object's missing references and children are blank too. Layout: {"name", "pos":[x,y,z], "active", "components":{"Type":{"field":value}},
-// "children":[...]}; a string value starting with "/" is a path from the prefab's root to an object of the field's type.
+// "children":[...]}, or {"same": "<path>"}; a string value starting with "/" is a path from the prefab's root to an object of the field's type.
 // A name that is no field sets the component's property of that name (e.g. "UnityEngine.RectTransform": {"localScale": [1.25, 1.25, 1]}).
 using System;
 using System.Collections;
@@ -17,9 +17,12 @@ namespace UnityEngine
 		internal static GameObject LoadPrefab(string path)
 		{
 			string file = Path.Combine(Resources.root, path + ".layout.json");
-			if (!File.Exists(file)) return new GameObject(Path.GetFileName(path), true) { m_placeholder = true };
+			// A level map has no blank: without its layout file it is missing, and Load gives null as in Unity.
+			if (!File.Exists(file)) return Path.GetFileName(path).StartsWith("CanvasLevel_") ? null : new GameObject(Path.GetFileName(path), true) { m_placeholder = true };
 			using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(file)))
 			{
+				// {"same": "<path>"}: the same prefab as the one at that path (one map in several stage folders).
+				if (doc.RootElement.TryGetProperty("same", out JsonElement same)) return LoadPrefab(same.GetString());
 				var links = new List<Action<GameObject>>();
 				GameObject root = Build(doc.RootElement, null, links);
 				// The file's values first, then blanks for the references it leaves null (no stray blank children).

@@ -72,6 +72,7 @@ namespace UnityEngine
 		internal RectTransform m_transform;
 		internal bool m_activeSelf = true;
 		internal bool m_placeholder;   // a blank object standing in for missing scene/prefab content
+		internal int m_blankDepth;     // how many blanks made to fill fields lie above it (and it)
 		internal bool m_layout;        // built from a layout file: its components are the file's, nothing is added on demand
 		internal bool m_asset;         // a prefab: no lifecycle until instantiated
 		internal bool m_dontDestroy;

@@ -12,9 +12,10 @@ namespace UnityEngine
 		const int MaxDepth = 3, ArrayCount = 3;
 		static int s_depth;
 
-		internal static GameObject Child(Transform parent, string name)
+		/// <summary>A blank child; one made to fill a field lies a level deeper in blanks than its owner (grow 1).</summary>
+		internal static GameObject Child(Transform parent, string name, int grow = 0)
 		{
-			var go = new GameObject(name, parent.gameObject.m_asset) { m_placeholder = true };
+			var go = new GameObject(name, parent.gameObject.m_asset) { m_placeholder = true, m_blankDepth = parent.gameObject.m_blankDepth + grow };
 			go.transform.SetParent(parent, false);
 			return go;
 		}
@@ -53,7 +54,8 @@ namespace UnityEngine
 		/// <summary>Gives a component's null serialized references blank objects, as an editor-made scene would.</summary>
 		internal static void Fill(Component c, int unused)
 		{
-			if (s_depth >= MaxDepth) return;
+			// Nor on a blank that blanks made: a blank's blank popup would grow blanks without end (PopupBase.m_curChild).
+			if (s_depth >= MaxDepth || c.gameObject.m_blankDepth >= MaxDepth) return;
 			s_depth++;
 			try
 			{
@@ -83,10 +85,10 @@ namespace UnityEngine
 
 		static object Blank(Type t, string name, Component owner, bool single)
 		{
-			if (t == typeof(GameObject)) return Child(owner.transform, name);
+			if (t == typeof(GameObject)) return Child(owner.transform, name, 1);
 			if (typeof(Component).IsAssignableFrom(t))
 			{
-				if (typeof(Transform).IsAssignableFrom(t)) return Child(owner.transform, name).transform;
+				if (typeof(Transform).IsAssignableFrom(t)) return Child(owner.transform, name, 1).transform;
 				// A link to another of the owner's own kind (a popup's child popup) is set by the game, not the scene.
 				if (t.IsInstanceOfType(owner)) return null;
 				// A reference to the scene's own game object of that type, where the tree already has one.
@@ -94,7 +96,7 @@ namespace UnityEngine
 					foreach (Component existing in owner.transform.root.gameObject.GetComponentsInChildren<Component>(true))
 						if (t.IsInstanceOfType(existing) && existing != owner) return existing;
 				if (s_depth >= MaxDepth) return null;
-				return Child(owner.transform, name).AddComponent(t);
+				return Child(owner.transform, name, 1).AddComponent(t);
 			}
 			return Asset(t, name);
 		}

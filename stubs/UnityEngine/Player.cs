@@ -298,7 +298,7 @@ namespace UnityEngine
 
 		static GameObject CopyTree(GameObject src, Dictionary<object, object> map)
 		{
-			var go = new GameObject(src.name, true) { m_activeSelf = src.m_activeSelf, m_placeholder = src.m_placeholder, m_layout = src.m_layout, tag = src.tag, layer = src.layer };
+			var go = new GameObject(src.name, true) { m_activeSelf = src.m_activeSelf, m_placeholder = src.m_placeholder, m_blankDepth = src.m_blankDepth, m_layout = src.m_layout, tag = src.tag, layer = src.layer };
 			RectTransform s = src.m_transform, d = go.m_transform;
 			d.localPosition = s.localPosition; d.localRotation = s.localRotation; d.localScale = s.localScale;
 			d.sizeDelta = s.sizeDelta; d.anchorMin = s.anchorMin; d.anchorMax = s.anchorMax; d.pivot = s.pivot;
