@@ -3,7 +3,8 @@
 // command a line:
 //   wait <seconds>                  steps frames for that much game time
 //   click <Component>.<method> [arg] calls what a scene button's listener would, on the live object of that type
-//                                   (or a static method, e.g. SceneManager.LoadScene start); a returned value, or
+//                                   (or a static method, e.g. SceneManager.LoadScene start; of a stand-in, only its public
+//                                   members); a returned value, or
 //                                   a field or property named instead of a method, is printed: [start] X.y -> value
 //                                   (with an arg, that field or property of the value: click X.transform localScale;
 //                                   an array prints its elements);
@@ -124,10 +125,12 @@ public static class Program
 			?? typeof(Player).Assembly.GetTypes().FirstOrDefault(t => t.Name == target.Substring(0, dot));
 		string name = target.Substring(dot + 1);
 		object obj = type == null ? null : UnityEngine.Object.FindObjectsOfType(type).FirstOrDefault();
-		MethodInfo m = type?.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
+		// The game's members as its listeners reach them; a stand-in's public ones only (its test-only switches are internal).
+		BindingFlags flags = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | (type?.Assembly == typeof(SceneLogo).Assembly ? BindingFlags.NonPublic : 0);
+		MethodInfo m = type?.GetMethods(flags)
 			.Where(x => x.Name == name && x.GetParameters().Length == (arg == null ? 0 : 1))
 			.OrderBy(x => arg != null && typeof(UnityEngine.Object).IsAssignableFrom(x.GetParameters()[0].ParameterType)).FirstOrDefault();
-		MemberInfo member = (MemberInfo)m ?? type?.GetMember(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).FirstOrDefault(x => x is FieldInfo || x is PropertyInfo);
+		MemberInfo member = (MemberInfo)m ?? type?.GetMember(name, flags).FirstOrDefault(x => x is FieldInfo || x is PropertyInfo);
 		bool isStatic = m != null ? m.IsStatic : member is FieldInfo f ? f.IsStatic : (member as PropertyInfo)?.GetGetMethod(true).IsStatic == true;
 		if (obj == null && member != null && !isStatic)
 			obj = type.GetMethod("instance", BindingFlags.Static | BindingFlags.Public)?.Invoke(null, null);

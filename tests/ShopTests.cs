@@ -65,7 +65,7 @@ public class ShopTests
 	public void OnlyATestsOwnSwitchPaysForAGemPackAndThenJustOnce()
 	{
 		// Set in the run's own stand-ins before it starts; the start never sets it.
-		string log = Run(Start.NewDataDir(), stubs => stubs.GetType("UnityEngine.Purchasing.StubStore").GetMethod("SucceedNextPurchase").Invoke(null, null),
+		string log = Run(Start.NewDataDir(), stubs => stubs.GetType("UnityEngine.Purchasing.StubStore").GetMethod("SucceedNextPurchase", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null),
 			"click PopupShop.on_btn_shop_gem_list " + Gem, "wait 0.1", "click Globals.curGems",
 			"click PopupShop.on_btn_shop_gem_list " + Gem, "wait 0.1", "click Globals.curGems");
 
@@ -79,7 +79,7 @@ public class ShopTests
 	{
 		string[] steps = { "click PopupShop.m_btnFreeChest interactable", "click PopupShop.on_btn_free_chest", "wait 3", "click PopupManager.curPopup" };
 		string none = Run(Start.NewDataDir(), null, steps);
-		string ad = Run(Start.NewDataDir(), stubs => stubs.GetType("UnityEngine.Advertisements.Advertisement").GetField("testAdsAvailable").SetValue(null, true), steps);
+		string ad = Run(Start.NewDataDir(), stubs => stubs.GetType("UnityEngine.Advertisements.Advertisement").GetField("testAdsAvailable", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, true), steps);
 
 		Assert.Contains("[start] PopupShop.m_btnFreeChest -> False\nGoogleAdMob: no reward video available.\n", none);
 		Assert.EndsWith("[start] PopupManager.curPopup ->", none.TrimEnd());

@@ -12,9 +12,9 @@ namespace UnityEngine.Advertisements
 
 	public static class Advertisement
 	{
-		// TEST ONLY: when true, every placement has an ad ready and showing it finishes. Nothing in the
-		// game or the start sets this.
-		public static bool testAdsAvailable;
+		// TEST ONLY: when true, every placement has an ad ready and showing it finishes. Internal, so the game
+		// cannot set it, and the start's click skips the stand-ins' non-public members: only a test reaches it.
+		internal static bool testAdsAvailable;
 
 		public static bool isInitialized { get; private set; }
 		static bool isShowing;

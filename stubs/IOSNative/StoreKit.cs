@@ -74,8 +74,9 @@ namespace SA.IOSNative.StoreKit
 
 		static bool s_succeedNext;
 
-		// TEST ONLY: the next BuyProduct is paid instead of cancelled. Nothing in the game or the start calls this.
-		public static void SucceedNextPurchase() { s_succeedNext = true; }
+		// TEST ONLY: the next BuyProduct is paid instead of cancelled. Internal, so the game cannot call it, and the
+		// start's click skips the stand-ins' non-public members: only a test reaches it.
+		internal static void SucceedNextPurchase() { s_succeedNext = true; }
 
 		public List<Product> Products { get; private set; } = new List<Product>();
 

@@ -113,9 +113,9 @@ namespace UnityEngine.Purchasing
 	{
 		static bool s_succeedNext;
 
-		// TEST ONLY: the next purchase (of any store listener) succeeds instead of being cancelled.
-		// Nothing in the game or the start calls this.
-		public static void SucceedNextPurchase() { s_succeedNext = true; }
+		// TEST ONLY: the next purchase (of any store listener) succeeds instead of being cancelled. Internal, so the
+		// game cannot call it, and the start's click skips the stand-ins' non-public members: only a test reaches it.
+		internal static void SucceedNextPurchase() { s_succeedNext = true; }
 
 		IStoreListener m_listener;
 		public ProductCollection products { get; private set; }
