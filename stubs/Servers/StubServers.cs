@@ -1,8 +1,9 @@
-// Stand-in for the game's coupon and reward web servers (/GameData/CouponCheck.aspx, /GameData/GameReward.aspx): a small local HTTP server on 127.0.0.1 answering from a fixed table.
+// Stand-in for the game's coupon and reward web servers (/GameData/CouponCheck.aspx, /GameData/GameReward.aspx): a small local HTTP server on 127.0.0.1 answering from a fixed table; like the servers, it keeps its records (the codes it has redeemed, the players it has rewarded) in a file of its own, Application.persistentDataPath/stubservers.txt.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading.Tasks;
@@ -10,7 +11,8 @@ using System.Web;
 
 public static class StubServers
 {
-	// Coupon code (16 characters, form field "coupon") -> coupon group the game knows ("01".."04"). Reply "OK<group>" or "ERR".
+	// Coupon code (16 characters, form field "coupon") -> coupon group the game knows ("01".."04"). Reply "OK<group>", or "ERR"
+	// for an unknown code or one already redeemed.
 	public static readonly Dictionary<string, string> coupons = new Dictionary<string, string>
 	{
 		{ "COUPON0000000001", "01" },
@@ -28,7 +30,7 @@ public static class StubServers
 	public class Handle
 	{
 		readonly HttpListener m_listener = new HttpListener();
-		readonly HashSet<string> m_claimed = new HashSet<string>();
+		readonly object m_lock = new object();
 		public int port { get; private set; }
 
 		// The GAME_SERVER_HOSTS value that sends the game's two hosts here.
@@ -61,6 +63,19 @@ public static class StubServers
 			}
 		}
 
+		// Adds a record ("coupon <code>", "reward <game>/<idx>") to the records file; false if it is there already.
+		bool Record(string record)
+		{
+			string file = Path.Combine(UnityEngine.Application.persistentDataPath, "stubservers.txt");
+			lock (m_lock)
+			{
+				if (File.Exists(file) && File.ReadAllLines(file).Contains(record))
+					return false;
+				File.AppendAllLines(file, new[] { record });
+				return true;
+			}
+		}
+
 		void Answer(HttpListenerContext ctx)
 		{
 			string body;
@@ -73,20 +88,17 @@ public static class StubServers
 			{
 				string group;
 				string code = (form["coupon"] ?? "").Trim();
-				reply = coupons.TryGetValue(code, out group) ? "OK" + group : "ERR";
+				reply = coupons.TryGetValue(code, out group) && Record("coupon " + code) ? "OK" + group : "ERR";
 			}
 			else if (ctx.Request.HttpMethod == "POST" && string.Equals(path, "/GameData/GameReward.aspx", StringComparison.OrdinalIgnoreCase))
 			{
 				int gems;
 				string idx = form["idx"] ?? "";
 				string game = form["gameid"] ?? "";
-				lock (m_claimed)
-				{
-					if (idx.Length > 0 && rewards.TryGetValue(game, out gems) && m_claimed.Add(game + "/" + idx))
-						reply = gems.ToString();
-					else
-						reply = "0";
-				}
+				if (idx.Length > 0 && rewards.TryGetValue(game, out gems) && Record("reward " + game + "/" + idx))
+					reply = gems.ToString();
+				else
+					reply = "0";
 			}
 			byte[] bytes = Encoding.UTF8.GetBytes(reply ?? "Not Found");
 			ctx.Response.StatusCode = reply != null ? 200 : 404;
