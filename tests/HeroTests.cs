@@ -7,10 +7,10 @@ using Xunit;
 /// inventory is used; the mercenary slot drops a mercenary.
 public class HeroTests
 {
-	/// From the lobby: the shop's AddGold item (20 gems), then chapter 1, stage 1's gate and its popup.
+	/// From the lobby: the shop's AddGold item (20 gems), then stage 1's gate and its popup.
 	static readonly string[] ToStageOne = { "wait 8", "click PopupManager.on_popnadd_popup popupStore", "wait 0.2",
 		"click PopupShop.on_btn_shop_item_list SceneLobby/CanvasPopup/popupStore/Scroll_Item/m_scrollContent/m_item(Clone)", "click PopupOkCancel.on_btn_ok", "wait 0.2",
-		"click PopupManager.on_close_all_popup", "click MenuMission.on_go_chapter 1", "click MenuMapGate.on_btn_show_map_select" };
+		"click PopupManager.on_close_all_popup", "click MenuMapGate.on_btn_show_map_select" };
 
 	const string Item = "click ScenePlay.cb_items ScenePlay/Canvas/inventory/m_scrollContent/m_item(Clone)/btnItem";
 

@@ -6,7 +6,7 @@ using Xunit;
 public class PlayTests
 {
 	/// From the lobby: stage 1's gate, its popup, start; then the first wave is called.
-	static readonly string[] ToStageOne = { "wait 8", "click MenuMission.on_go_chapter 1", "click MenuMapGate.on_btn_show_map_select",
+	static readonly string[] ToStageOne = { "wait 8", "click MenuMapGate.on_btn_show_map_select",
 		"click PopupMapSelect.on_btn_play_level", "wait 5", "click ScenePlay.on_btn_start_wave true" };
 
 	static string Run(string dataDir, params string[] steps) => Start.Run(dataDir, ToStageOne.Concat(steps).ToArray()).Replace("\r", "");
@@ -19,7 +19,7 @@ public class PlayTests
 	{
 		// Stage 1 with an archer, a magic tower and an archer beside the road, at speed x2 (1.5).
 		string dir = Start.ReturningPlayer();
-		string log = Start.Run(dir, ToStageOne.Take(5).Concat(Build("archor", 3)).Concat(Build("magic", 4)).Concat(Build("archor", 5)).Concat(new[] {
+		string log = Start.Run(dir, ToStageOne.Take(4).Concat(Build("archor", 3)).Concat(Build("magic", 4)).Concat(Build("archor", 5)).Concat(new[] {
 			"click Agent.s_listTower Count", "click ScenePlay.on_btn_start_wave true", "click ScenePlay.on_btn_play_speed", "wait 180",
 			"click PopupManager.curPopup", "click KgGameLogic.m_curGameLife", "click KgGameLogic.m_cntClearStar", "click KgGameLogic.m_firstRewards Count",
 			"click Globals.get_clear_state_star 1", "click Globals.curGold",

@@ -8,7 +8,7 @@ public class StageSelectTests
 
 	static string Run(params string[] steps)
 	{
-		var script = new System.Collections.Generic.List<string> { "wait 8", "click MenuMission.on_go_chapter 1" };
+		var script = new System.Collections.Generic.List<string> { "wait 8" };
 		script.AddRange(steps);
 		return Start.Run(Start.NewDataDir(), script.ToArray()).Replace("\r", "");
 	}

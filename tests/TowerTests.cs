@@ -11,8 +11,8 @@ public class TowerTests
 	const string Sites = "ScenePlay/sceneRoot/CanvasLevel_1(Clone)/btnSites/btnSite";
 	const string Towers = "ScenePlay/sceneRoot/touch/";
 
-	/// From the lobby: chapter 1, stage 1's gate, its popup, start.
-	static readonly string[] ToStageOne = { "wait 8", "click MenuMission.on_go_chapter 1", "click MenuMapGate.on_btn_show_map_select",
+	/// From the lobby: stage 1's gate, its popup, start.
+	static readonly string[] ToStageOne = { "wait 8", "click MenuMapGate.on_btn_show_map_select",
 		"click PopupMapSelect.on_btn_play_level", "wait 5" };
 
 	/// The shop's AddGold item (20 gems), bought twice in the lobby.

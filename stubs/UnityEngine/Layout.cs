@@ -2,6 +2,8 @@
 // any other is a blank placeholder. A layout object's missing references and children are blank too. Layout: {"name", "pos":[x,y,z], "active", "components":{"Type":{"field":value}},
 // "children":[...]}; a string value starting with "/" is a path from the prefab's root to an object of the field's type.
 // A name that is no field sets the component's property of that name (e.g. "UnityEngine.RectTransform": {"localScale": [1.25, 1.25, 1]}).
+// An event's value wires a persistent listener, as a scene does: {"target": "/path", "method": "Type.method", "arg": value}
+// (e.g. a toggle's "onValueChanged" or a button's "onClick"; no "arg" for a method without one).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -49,7 +51,8 @@ namespace UnityEngine
 						FieldInfo f = t.GetField(fp.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 						PropertyInfo pr = f == null ? t.GetProperty(fp.Name) : null;   // e.g. RectTransform.sizeDelta, localScale
 						JsonElement v = fp.Value.Clone();
-						links.Add(root => { if (f != null) f.SetValue(c, Value(v, f.FieldType, root)); else pr.SetValue(c, Value(v, pr.PropertyType, root)); });
+						if (v.ValueKind == JsonValueKind.Object) links.Add(root => Listen((Events.UnityEventBase)(f != null ? f.GetValue(c) : pr.GetValue(c)), v, root));
+						else links.Add(root => { if (f != null) f.SetValue(c, Value(v, f.FieldType, root)); else pr.SetValue(c, Value(v, pr.PropertyType, root)); });
 						if (v.ValueKind == JsonValueKind.Null) s_nulls.Add(links[links.Count - 1]);
 					}
 				}
@@ -63,6 +66,18 @@ namespace UnityEngine
 			?? throw new ArgumentException("layout: unknown component " + name);
 
 		static Vector3 Vec(JsonElement p) { var v = p.EnumerateArray().Select(x => x.GetSingle()).ToArray(); return new Vector3(v[0], v[1], v.Length > 2 ? v[2] : 0); }
+
+		// The target's method of that name taking the argument: an object one for a path, else a value.
+		static void Listen(Events.UnityEventBase ev, JsonElement v, GameObject root)
+		{
+			string[] call = v.GetProperty("method").GetString().Split('.');
+			Component target = root.transform.Find(v.GetProperty("target").GetString().Substring(1)).GetComponent(FindType(call[0]));
+			if (!v.TryGetProperty("arg", out JsonElement a)) { ev.AddPersistentCall(target, call[1], new object[0]); return; }
+			bool byPath = a.ValueKind == JsonValueKind.String && a.GetString().StartsWith("/");
+			ParameterInfo p = target.GetType().GetMethods().Where(m => m.Name == call[1] && m.GetParameters().Length == 1)
+				.Select(m => m.GetParameters()[0]).First(q => typeof(Object).IsAssignableFrom(q.ParameterType) == byPath);
+			ev.AddPersistentCall(target, call[1], new[] { Value(a, p.ParameterType, root) });
+		}
 
 		static readonly HashSet<Action<GameObject>> s_nulls = new HashSet<Action<GameObject>>();
 
