@@ -472,7 +472,8 @@ public class PopupHeroRoom : PopupBase
         // m_count.
         unitUserData.gExp += needPieces;
         unitUserData.gLv += 1;
-        // Removes the spent pieces, saves the item data, then deducts the gold.
+        // Saves the hon data, removes the spent pieces and saves the item data, then deducts the gold.
+        DataManager.instance().save_etc_data5();
         DataManager.instance().m_userData.delete_item(card, needPieces);
         DataManager.instance().save_etc_data1();
         Globals.instance().curGold -= needGold;

@@ -25,6 +25,20 @@ public class HeroRoomTests
 		Assert.Contains("[start] PopupHeroRoom.m_level -> Lv.2\n", restart);
 	}
 	[Fact]
+	public void AHonsLevelUpSurvivesARestart()
+	{
+		// The first 7-day reward's 500 gold pays hon 24's level 2.
+		string dir = Start.NewDataDir();
+		string log = Start.Run(dir, "wait 8", "click PopupManager.on_add_popup popupDailyReward", "click PopupDailyReward.on_btn_get_first7_reward 0",
+			"click PopupManager.on_close_all_popup", "click PopupManager.on_add_popup popupHeroRoom", "wait 0.5", "click PopupHeroRoom.update_ui 3",
+			"click PopupHeroRoom.on_click_hon_list 23", "click PopupHeroRoom.on_btn_upgrade_hon", "click PopupHeroRoom.m_honLevel").Replace("\r", "");
+		string restart = Start.Run(dir, "wait 8", "click PopupManager.on_add_popup popupHeroRoom", "wait 0.5", "click PopupHeroRoom.update_ui 3",
+			"click PopupHeroRoom.on_click_hon_list 23", "click PopupHeroRoom.m_honLevel").Replace("\r", "");
+
+		Assert.Contains("[start] PopupHeroRoom.m_honLevel -> Lv.2\n", log);
+		Assert.Contains("[start] PopupHeroRoom.m_honLevel -> Lv.2\n", restart);
+	}
+	[Fact]
 	public void HonsAndMercenariesArePickedAndAnUpgradeWithoutTheGoldIsRefused()
 	{
 		// A new player: no gold; hon 24 has its 100 starting pieces, mercenary 1 is owned, 2 is not.
