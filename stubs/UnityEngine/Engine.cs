@@ -305,10 +305,11 @@ namespace UnityEngine
 		public bool isTrigger { get; set; }
 		public Vector2 offset { get; set; }
 		public Vector2 size { get; set; } = new Vector2(100, 100);
+		// The box moves, turns and scales with its transform.
 		public bool OverlapPoint(Vector2 p)
 		{
-			Vector2 c = (Vector2)transform.position + offset;
-			return Mathf.Abs(p.x - c.x) <= size.x / 2 && Mathf.Abs(p.y - c.y) <= size.y / 2;
+			Vector2 c = (Vector2)transform.InverseTransformPoint(p) - offset;
+			return Mathf.Abs(c.x) <= size.x / 2 && Mathf.Abs(c.y) <= size.y / 2;
 		}
 	}
 	public class BoxCollider2D : Collider2D { }
