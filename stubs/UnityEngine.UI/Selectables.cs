@@ -1,4 +1,4 @@
-// Stand-in for Unity UI (UnityEngine.UI): Selectable, Button, Toggle, ToggleGroup, Slider, InputField, ScrollRect; state only.
+// Stand-in for Unity UI (UnityEngine.UI): Selectable, Button, Toggle, ToggleGroup, Slider, InputField, ScrollRect; state only, but a ScrollRect drags its content.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -128,10 +128,35 @@ namespace UnityEngine.UI
     {
         [SerializeField] bool m_Horizontal = true;
         [SerializeField] bool m_Vertical = true;
+        [SerializeField] RectTransform m_Content;
+        bool? m_Dragging;   // for the finger down: whether it drags this (it began on no graphic above)
 
         public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
         public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
         public float horizontalNormalizedPosition { get; set; }
         public float verticalNormalizedPosition { get; set; }
+
+        // A one-finger drag that begins on no graphic of another canvas moves the content by the touch's movement,
+        // held so that the content, at its scale, still covers this rect (the viewport).
+        void Update()
+        {
+            if (m_Content == null || Input.touchCount != 1) { m_Dragging = null; return; }
+            Touch t = Input.GetTouch(0);
+            m_Dragging ??= !Covered(t.position - t.deltaPosition);
+            if (m_Dragging == false || t.phase != TouchPhase.Moved) return;
+            Vector2 room = ((Vector2)Vector3.Scale(m_Content.rect.size, m_Content.localScale) - ((RectTransform)transform).rect.size) / 2;
+            Vector3 c = m_Content.parent.InverseTransformPoint(transform.position), p = m_Content.localPosition - c;
+            if (m_Horizontal) p.x = Mathf.Clamp(p.x + t.deltaPosition.x, -Mathf.Max(0, room.x), Mathf.Max(0, room.x));
+            if (m_Vertical) p.y = Mathf.Clamp(p.y + t.deltaPosition.y, -Mathf.Max(0, room.y), Mathf.Max(0, room.y));
+            m_Content.localPosition = p + c;
+        }
+
+        bool Covered(Vector2 position)
+        {
+            var hits = new List<RaycastResult>();
+            foreach (GraphicRaycaster r in FindObjectsOfType<GraphicRaycaster>())
+                if (r.isActiveAndEnabled && !r.transform.IsChildOf(m_Content)) r.Raycast(new PointerEventData(null) { position = position }, hits);
+            return hits.Count > 0;
+        }
     }
 }
