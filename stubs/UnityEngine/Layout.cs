@@ -2,6 +2,8 @@
 // any other is a blank placeholder. A layout object's missing references and children are blank too. Layout: {"name", "pos":[x,y,z], "active", "components":{"Type":{"field":value}},
 // "children":[...]}; a string value starting with "/" is a path from the prefab's root to an object of the field's type.
 // A name that is no field sets the component's property of that name (e.g. "UnityEngine.RectTransform": {"localScale": [1.25, 1.25, 1]}).
+// In a scene's layout, a reference given as a path with no leading "/" (e.g. "ScenePlay/sceneRoot") is an object of another root
+// of the scene, linked once all its roots are built (none if that root is not in the scene).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -50,7 +52,7 @@ namespace UnityEngine
 						PropertyInfo pr = f == null ? t.GetProperty(fp.Name) : null;   // e.g. RectTransform.sizeDelta, localScale
 						JsonElement v = fp.Value.Clone();
 						links.Add(root => { if (f != null) f.SetValue(c, Value(v, f.FieldType, root)); else pr.SetValue(c, Value(v, pr.PropertyType, root)); });
-						if (v.ValueKind == JsonValueKind.Null) s_nulls.Add(links[links.Count - 1]);
+						if (v.ValueKind == JsonValueKind.Null || InScene(v, f?.FieldType)) s_nulls.Add(links[links.Count - 1]);
 					}
 				}
 			if (e.TryGetProperty("children", out JsonElement ch))
@@ -66,14 +68,42 @@ namespace UnityEngine
 
 		static readonly HashSet<Action<GameObject>> s_nulls = new HashSet<Action<GameObject>>();
 
+		static bool InScene(JsonElement v, Type t) => v.ValueKind == JsonValueKind.String && !v.GetString().StartsWith("/") && typeof(Object).IsAssignableFrom(t);
+
+		/// <summary>A scene root's links to the other roots' objects, once the scene is built.</summary>
+		internal static void LinkScene(GameObject root, string path)
+		{
+			using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(Path.Combine(Resources.root, path + ".layout.json"))))
+				LinkScene(doc.RootElement, root.transform);
+		}
+
+		static void LinkScene(JsonElement e, Transform at)
+		{
+			if (e.TryGetProperty("components", out JsonElement comps))
+				foreach (JsonProperty cp in comps.EnumerateObject())
+					foreach (JsonProperty fp in cp.Value.EnumerateObject())
+					{
+						Type t = FindType(cp.Name);
+						FieldInfo f = t.GetField(fp.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+						if (f == null || !InScene(fp.Value, f.FieldType)) continue;
+						string[] parts = fp.Value.GetString().Split('/', 2);
+						GameObject other = Player.s_objects.FirstOrDefault(g => !g.m_destroyed && g.transform.m_parent == null && g.name == parts[0]);
+						if (other != null) f.SetValue(at.GetComponent(t), Linked(other.transform.Find(parts[1]), f.FieldType));
+					}
+			if (e.TryGetProperty("children", out JsonElement ch))
+			{
+				int i = 0;
+				foreach (JsonElement c in ch.EnumerateArray()) LinkScene(c, at.GetChild(i++));
+			}
+		}
+
+		static object Linked(Transform target, Type t) => t == typeof(GameObject) ? target.gameObject : t == typeof(Transform) ? (object)target : target.GetComponent(t);
+
 		static object Value(JsonElement v, Type t, GameObject root)
 		{
-			if (v.ValueKind == JsonValueKind.Null) return null;
+			if (v.ValueKind == JsonValueKind.Null || InScene(v, t)) return null;
 			if (v.ValueKind == JsonValueKind.String && v.GetString().StartsWith("/"))
-			{
-				Transform target = root.transform.Find(v.GetString().Substring(1));
-				return t == typeof(GameObject) ? target.gameObject : t == typeof(Transform) ? (object)target : target.GetComponent(t);
-			}
+				return Linked(root.transform.Find(v.GetString().Substring(1)), t);
 			if (v.ValueKind == JsonValueKind.Array && t != typeof(Vector3) && t != typeof(Vector2))
 			{
 				Type et = t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];

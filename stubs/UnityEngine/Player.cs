@@ -149,6 +149,7 @@ namespace UnityEngine
 			cam.tag = "MainCamera";
 			cam.AddComponent<Camera>();
 			cam.AddComponent<AudioSource>();
+			var laidOut = new List<GameObject>();
 			foreach (Type script in s_sceneObjects[name].Append(s_scenes[name]))
 			{
 				// The scene's content a job needs, from a plain layout file Resources/Scenes/<script>.layout.json: the file's
@@ -161,6 +162,7 @@ namespace UnityEngine
 					root = (GameObject)Clone(content, null, false);
 					root.name = script.Name;
 					root.m_layout = false;
+					laidOut.Add(root);
 				}
 				else root = new GameObject(script.Name) { m_activeSelf = false };
 				// All of a root's scripts first, then their blank fields, so that scripts on one object find each other.
@@ -172,6 +174,7 @@ namespace UnityEngine
 				foreach (Component c in root.m_components.ToArray()) Placeholders.Fill(c, 1);
 				root.SetActive(true);
 			}
+			foreach (GameObject root in laidOut) Layout.LinkScene(root, "Scenes/" + root.name);
 		}
 
 		internal static object Message(MonoBehaviour mb, string method) => Invoke(mb, Find(mb.GetType(), method, 0), null);
