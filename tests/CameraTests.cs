@@ -24,4 +24,16 @@ public class CameraTests
 		// At 0.8 the map's limits are 0: it is held at the centre.
 		Assert.Equal(0f, v[5][0] * v[5][0] + v[5][1] * v[5][1], 0.01f);
 	}
+
+	[Fact]
+	public void ADragWithNoPopupOpenMovesTheMapWithinItsBounds()
+	{
+		const string at = "click KgGameLogic.m_sceneRoot localPosition";
+		string log = Start.Run(Start.ReturningPlayer(), "wait 8", "click SceneLobby.on_show_map_selected 1", "click PopupMapSelect.on_btn_play_level", "wait 6",
+			at, "drag 900 500 700 300", at, "drag 300 100 1200 700", at);
+		// At zoom 1 the map (1600x1280) stands off the screen's centre by at most 160 and 280: (-200, -200) moves it left,
+		// its top edge, at the screen's, holds it from going down; (+900, +600) stops where its left and bottom edges meet the screen's.
+		Start.InOrder(log, "KgGameLogic.m_sceneRoot -> (160.0, -280.0, 0.0)", "KgGameLogic.m_sceneRoot -> (-40.0, -280.0, 0.0)",
+			"KgGameLogic.m_sceneRoot -> (160.0, 280.0, 0.0)");
+	}
 }
