@@ -122,7 +122,9 @@ namespace DG.Tweening
             {
                 Tween c = children[i];
                 if (c.completed || local < starts[i]) continue;
-                c.Goto(local - starts[i]);
+                // At the sequence's end every child reaches its own end (and its OnComplete), though
+                // the float sum of the durations may leave local - start a hair short of it.
+                c.Goto(local >= duration ? c.FullDuration : local - starts[i]);
             }
         }
 
