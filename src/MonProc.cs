@@ -11,7 +11,7 @@ using DG.Tweening;
 /// </summary>
 public class MonProc : Agent
 {
-	public static List<MonProc> s_listMonster = new List<MonProc>();	//<! 살아있는 적 몬스터
+	public static List<MonProc> s_listMonster = new List<MonProc>();	//<! enemy monsters; a dead one stays listed until it is released
 
 	public bool m_isBoss = false;
 	[HideInInspector] public _Fighter m_data;
@@ -174,11 +174,6 @@ public class MonProc : Agent
 		transform.localPosition = vPos;
 		// Taken as its last position, so the push does not turn it round.
 		m_vOldPos = vPos;
-	}
-
-	public override void _dead()
-	{
-		unregister();
 	}
 
 	protected override void _update_dir()
