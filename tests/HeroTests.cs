@@ -81,4 +81,19 @@ public class HeroTests
 			"KgGameLogic.get_game_gold -> 260", "KgGameLogic.get_touch_mode -> EWAIT_ADD_GOLD", "KgGameLogic.get_touch_mode -> EWAIT_NONE",
 			"KgGameLogic.get_game_gold -> 260");
 	}
+
+	[Fact]
+	public void ABigBombKillsEveryMonsterInItsRadius()
+	{
+		// The ghost chest holds a Big Bomb (300 damage, radius 150); it lands on wave 1's four monsters (40 HP each),
+		// all within 110 of the tapped point (-510, 290) by then.
+		string log = Start.Run(Start.ReturningPlayer(), "wait 8", "click PopupManager.on_popnadd_popup popupStore", "wait 0.2",
+			"click PopupShop.on_btn_ghost_chest", "wait 2", "click PopupOpenChest.on_btn_open_box", "wait 4", "click PopupManager.on_close_all_popup",
+			"click MenuMission.on_go_chapter 1", "click MenuMapGate.on_btn_show_map_select", "click PopupMapSelect.on_btn_play_level", "wait 5",
+			"click ScenePlay.on_btn_start_wave true", "wait 8", "click MonProc.s_listMonster Count", Item, "touch 290 370", "wait 7",
+			"click MonProc.s_listMonster Count", "click KgGameLogic.get_game_gold").Replace("\r", "");
+
+		// all four die and are released, and each pays its 6 gold
+		Start.InOrder(log, "MonProc.s_listMonster -> 4", "MonProc.s_listMonster -> 0", "KgGameLogic.get_game_gold -> 284");
+	}
 }
