@@ -89,7 +89,7 @@ public class HeroTests
 		// all within 110 of the tapped point (-510, 290) by then.
 		string log = Start.Run(Start.ReturningPlayer(), "wait 8", "click PopupManager.on_popnadd_popup popupStore", "wait 0.2",
 			"click PopupShop.on_btn_ghost_chest", "wait 2", "click PopupOpenChest.on_btn_open_box", "wait 4", "click PopupManager.on_close_all_popup",
-			"click MenuMission.on_go_chapter 1", "click MenuMapGate.on_btn_show_map_select", "click PopupMapSelect.on_btn_play_level", "wait 5",
+			"click MenuMapGate.on_btn_show_map_select", "click PopupMapSelect.on_btn_play_level", "wait 5",
 			"click ScenePlay.on_btn_start_wave true", "wait 8", "click MonProc.s_listMonster Count", Item, "touch 290 370", "wait 7",
 			"click MonProc.s_listMonster Count", "click KgGameLogic.get_game_gold").Replace("\r", "");
 
