@@ -5,7 +5,7 @@ using Xunit;
 public class ChestTests
 {
 	// The ad stand-in's test switch: a reward video is ready and, shown, finishes.
-	static void AdsOn(Assembly stubs) => stubs.GetType("UnityEngine.Advertisements.Advertisement").GetField("testAdsAvailable", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, true);
+	internal static void AdsOn(Assembly stubs) => stubs.GetType("UnityEngine.Advertisements.Advertisement").GetField("testAdsAvailable", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, true);
 
 	[Fact]
 	public void OpeningTheFreeChestGrantsItsItemCardsAndRestartsItsTimer()

@@ -79,7 +79,7 @@ public class ShopTests
 	{
 		string[] steps = { "click PopupShop.m_btnFreeChest interactable", "click PopupShop.on_btn_free_chest", "wait 3", "click PopupManager.curPopup" };
 		string none = Run(Start.NewDataDir(), null, steps);
-		string ad = Run(Start.NewDataDir(), stubs => stubs.GetType("UnityEngine.Advertisements.Advertisement").GetField("testAdsAvailable", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, true), steps);
+		string ad = Run(Start.NewDataDir(), ChestTests.AdsOn, steps);
 
 		Assert.Contains("[start] PopupShop.m_btnFreeChest -> False\nGoogleAdMob: no reward video available.\n", none);
 		Assert.EndsWith("[start] PopupManager.curPopup ->", none.TrimEnd());

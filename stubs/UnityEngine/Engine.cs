@@ -41,9 +41,9 @@ namespace UnityEngine
 		public static Object Load(string path) => Load(path, typeof(Object));
 		public static Object Load(string path, Type type)
 		{
+			path = path.TrimStart('/');   // a path is relative to the Resources folder (an empty folder name leaves a "/" in front)
 			string key = type.Name + ":" + path;
 			if (s_cache.TryGetValue(key, out Object cached) && cached) return cached;
-			path = path.TrimStart('/');   // a path is relative to the Resources folder (an empty folder name leaves a "/" in front)
 			string file = s_textExtensions.Select(e => Path.Combine(root, path + e)).FirstOrDefault(File.Exists);
 			Object o;
 			if (type == typeof(TextAsset) || (type == typeof(Object) && file != null))
