@@ -155,6 +155,15 @@ public class AMap : MonoBehaviour
         float fMa = vB.x - vA.x;
         float fMb = vB.y - vA.y;
 
+        if (0.0f == fMa)
+        {
+            return new Vector2(vA.x, vO.y);
+        }
+        if (0.0f == fMb)
+        {
+            return new Vector2(vO.x, vA.y);
+        }
+
         float fA = fMb / fMa;
         float fB = -fMa / fMb;
 
