@@ -889,8 +889,9 @@ public class Agent : KgUnit
                 m_unitInfo.arrTrigger[i] = trigger;
 
                 // run_triggered_skill takes the local copy, so changes it makes to fRemainCount
-                // are not written back to the array.
+                // are written back to the array afterwards.
                 run_triggered_skill(ref trigger);
+                m_unitInfo.arrTrigger[i] = trigger;
             }
 
             yield return StartCoroutine(co_wait_for_time(0.0f));
@@ -2068,8 +2069,8 @@ public class Agent : KgUnit
                 return false;
             }
 
-            float fApMax = m_curData.fAp;
-            float fAp = m_curData.fApMax;
+            float fApMax = m_curData.fApMax;
+            float fAp = m_curData.fAp;
 
             if (null != growth)
             {
