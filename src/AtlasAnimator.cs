@@ -17,6 +17,7 @@ public class AtlasAnimator : MonoBehaviour {
 
     private int m_idxCurrent = 0;
     private bool m_bQuitAni = false;
+    private Coroutine m_coAni = null;
 
     private int m_tagTween;
     private float m_fCurDelay;
@@ -88,6 +89,7 @@ public class AtlasAnimator : MonoBehaviour {
     public void trigger_ani( bool isLoop = false) {
         m_idxCurrent = 0;
         m_isLoop = isLoop;
+        m_bQuitAni = false;
         
         if (null != m_imgPic) {
             m_imgPic.enabled = true;
@@ -97,7 +99,10 @@ public class AtlasAnimator : MonoBehaviour {
             m_sprPic.color = Color.white;
         }
 
-        StartCoroutine(co_trigger_ani());
+        if (null != m_coAni) {
+            StopCoroutine(m_coAni);
+        }
+        m_coAni = StartCoroutine(co_trigger_ani());
     }
 
     public void stop() {
@@ -128,7 +133,7 @@ public class AtlasAnimator : MonoBehaviour {
                     m_imgPic.SetNativeSize();
                     // The sprite's pixel pivot is converted to the normalized pivot the
                     // RectTransform expects.
-                    m_imgPic.rectTransform.pivot = new Vector2( m_imgPic.sprite.pivot.x / m_imgPic.sprite.textureRect.width, m_imgPic.sprite.pivot.y / m_imgPic.sprite.textureRect.height );
+                    m_imgPic.rectTransform.pivot = new Vector2( m_imgPic.sprite.pivot.x / m_imgPic.sprite.rect.width, m_imgPic.sprite.pivot.y / m_imgPic.sprite.rect.height );
                 }
             } else {
                 m_sprPic.sprite = m_arrSprites[m_idxCurrent];

@@ -23,7 +23,6 @@ namespace UnityEngine
 	{
 		public Texture2D texture { get; internal set; } = new Texture2D();
 		public Rect rect => new Rect(0, 0, texture.width, texture.height);
-		public Rect textureRect => rect;
 		public Vector2 pivot => new Vector2(texture.width / 2f, texture.height / 2f);
 	}
 	public class AudioClip : Object { public float length => 1f; }
