@@ -154,6 +154,7 @@ public class BltArrow : KgUnit
 	public void fire(float _damage, Agent _target, Vector3 _ptFrom, Vector3 _ptTo, bool _bMassArcher = false)
 	{
 		m_fDamage		= _damage;
+		m_bSkill		= false;
 		m_target		= _target;
 		m_bMassArcher	= _bMassArcher;
 		transform.localPosition	= _ptFrom;
@@ -517,7 +518,7 @@ public class BltArrow : KgUnit
 			.SetEase(Ease.Linear).OnUpdate(() =>
 			{
 				update_dir();
-			}).OnComplete(cb_finalize)
+			}).OnComplete(cb_finalize_big_shot)
 			.SetId(m_tagTween);
 		tween.timeScale = KgGameLogic.get_game_speed();
 	}
