@@ -290,6 +290,7 @@ public class BltBomb : KgUnit
     public void fire_direct(ref _AgentSkill _skill, int _level, Vector3 _ptFrom, Vector3 _ptTo)
     {
         m_fDamage   = 0f;
+        m_withFire = false;
         m_skill     = _skill;
 
         transform.localPosition = _ptFrom;
@@ -301,6 +302,7 @@ public class BltBomb : KgUnit
     public void fire_direct( int _level, Vector3 _ptFrom, Vector3 _ptTo, float _damage  )
     {
         m_fDamage   = _damage;
+        m_withFire = false;
 
         transform.localPosition = _ptFrom;
         gameObject.SetActive(true);
@@ -475,6 +477,7 @@ public class BltBomb : KgUnit
         PrefabPool.instance().return_to_pool("sprBombMark", fxGround, 1);
 
         // has fired
+        m_isGroundFireOn = false;
         this.release();
     }
     
