@@ -4,7 +4,7 @@ using UnityEngine;
 using DG.Tweening;
 
 /// <summary>
-/// Draws a line from this object to the target, or along transform.forward when there is none.
+/// Draws a line from this object to the target, or along transform.right when there is none.
 /// </summary>
 public class BltLaser : MonoBehaviour
 {
@@ -32,14 +32,14 @@ public class BltLaser : MonoBehaviour
         } 
         else 
         {
-            RaycastHit2D rayHit2d = Physics2D.Raycast(transform.position, transform.forward);
+            RaycastHit2D rayHit2d = Physics2D.Raycast(transform.position, transform.right);
             if (rayHit2d && rayHit2d.collider)
             {
                 m_lineRenderer.SetPosition(1, rayHit2d.point);
             }
             else
             {
-                m_lineRenderer.SetPosition(1, transform.forward * 5000);
+                m_lineRenderer.SetPosition(1, transform.position + transform.right * 5000);
             }
         }
     }
