@@ -185,12 +185,11 @@ public class BltMagic : KgUnit
 
 			fRemainTime -= Time.deltaTime;
 
-			// A tick fires each time elapsed time passes the interval; the mark only moves back by
-			// 1 second per tick, so intervals above 1 second make ticks come closer together after
-			// the first.
+			// A tick fires each time elapsed time passes the interval; the mark moves back by one
+			// interval per tick, so ticks keep the same spacing.
 			if (fLevelTime - fRemainTime > fTime)
 			{
-				fLevelTime--;
+				fLevelTime -= fTime;
 				cb_beam_damage(float.Parse(func.param["damage"][nIndex]));
 				nIndex++;
 				// Damage steps through the list one entry per tick and then stays on the last
