@@ -44,6 +44,7 @@ public class Bullet : KgUnit {
     public void init(ref _AgentSkill _skill, Agent _target) {
         m_skill = _skill;
         m_target = _target;
+        m_bSkill = true;
     }
 
     public void on_finalize() {
