@@ -123,8 +123,11 @@ public class CannonTower : Agent {
                 }
                 else
                 {
-                    m_skillBuff[curBuff[i].skill] = default(_UnitCurStatRate);
-                    m_skillBuff[curBuff[i].skill].update_buff(curBuff[i], strKey);
+                    _UnitCurStatRate skillRate;
+                    if (!m_skillBuff.TryGetValue(curBuff[i].skill, out skillRate))
+                        skillRate = new _UnitCurStatRate();
+                    skillRate.update_buff(curBuff[i], strKey);
+                    m_skillBuff[curBuff[i].skill] = skillRate;
                 }
             }
         }
