@@ -125,7 +125,8 @@ public class CannonTower1 : Agent
 				}
 				else
 				{
-					m_skillBuff[listBuff[i].skill] = new _UnitCurStatRate();
+					if(!m_skillBuff.ContainsKey(listBuff[i].skill))
+						m_skillBuff[listBuff[i].skill] = new _UnitCurStatRate();
 					m_skillBuff[listBuff[i].skill].update_buff(listBuff[i],strKey);
 				}
 			}
