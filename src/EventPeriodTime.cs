@@ -40,7 +40,8 @@ public class EventPeriodTime : MonoBehaviour {
 			if(m_done)
 			{
 				m_done = false;
-				m_text.text = m_doneMessage;
+				if(m_text != null)
+					m_text.text = m_doneMessage;
 				if(m_text2)
 					m_text2.text = m_doneMessage;
 			}
