@@ -941,7 +941,7 @@ public class Globals : StaticObject
 
             changedData = true;
 
-            if (cntStar >= 3)
+            if (cntStar >= 3 && cntStar - diff < 3)
             {
                 curTrophy++;
             }
