@@ -268,11 +268,14 @@ public class GpgsCloud
 		{
 			savedGame.ShowSelectSavedGameUI(user.userName + "'s saves", b, c, d, (SelectUIStatus status, ISavedGameMetadata saveGame) =>
 			{
-				// Reopens the picker until a save is selected, so the callback only ever sees a
-				// selection.
+				// Every outcome, selected or not, is passed to the callback.
 				if (status != SelectUIStatus.SavedGameSelected)
 				{
-					ShowSaveSystemUI(user, callback);
+					Debug.LogWarning("Saved game UI closed without selection: " + status);
+					if (callback != null)
+					{
+						callback(status, saveGame);
+					}
 				}
 				else
 				{
