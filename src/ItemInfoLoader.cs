@@ -382,7 +382,7 @@ public class ItemInfoLoader : StaticObject
 							{
 								int unlock_item_index = find_item_index_by_id(int.Parse(_item.InnerText), _item.Name);
 
-								if(unlock_item_index >= 0)
+								if(unlock_item_index >= 0 && m_items[_item.Name][unlock_item_index].dicStat != null)
 								{
 									// The list holds structs, but dicStat is a reference, so the
 									// write reaches the stored entry's dictionary.
