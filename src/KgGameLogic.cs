@@ -299,7 +299,7 @@ public class KgGameLogic : MonoBehaviour
 				}
 				else if (lstBuff[i].dicStat.ContainsKey("cooltime_p"))
 				{
-					m_meteorCooltimeP += float.Parse(lstBuff[i].dicStat["cooltime"][0])*0.01f;
+					m_meteorCooltimeP += float.Parse(lstBuff[i].dicStat["cooltime_p"][0])*0.01f;
 				}
 			}
 		}
@@ -330,7 +330,7 @@ public class KgGameLogic : MonoBehaviour
 				}
 				else if (lstBuff[i].dicStat.ContainsKey("cooltime_p"))
 				{
-					m_honEnergyCooltimeP += float.Parse(lstBuff[i].dicStat["cooltime"][0])*0.01f;
+					m_honEnergyCooltimeP += float.Parse(lstBuff[i].dicStat["cooltime_p"][0])*0.01f;
 				}
 			}
 		}
@@ -873,7 +873,7 @@ public class KgGameLogic : MonoBehaviour
 		KgUnit.set_game_pause_bullet(s_isGamePaused);
 
 		Globals.instance().gameSpeed = s_curGameSpeedIndex;
-		update_game_speed(s_curGameSpeed);
+		update_game_speed(s_isGamePaused ? 0.0f : s_curGameSpeed);
 	}
 	
 	public static float get_game_speed()

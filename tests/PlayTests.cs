@@ -54,9 +54,10 @@ public class PlayTests
 			"click KgGameLogic.get_game_gold", "click ScenePlay.m_waveCount",
 			"click ScenePlay.on_btn_play_speed", "click ScenePlay.m_game_speed", "click KgGameLogic.get_game_speed",
 			"click ScenePlay.on_btn_play_speed", "click KgGameLogic.get_game_speed",
-			// paused, nothing moves on: no wave, no leak
+			// paused, nothing moves on, not even after a speed change: no wave, no new monster, no leak
 			"click ScenePlay.on_btn_game_pause", "click PopupManager.curPopup", "click KgGameLogic.is_game_paused",
-			"wait 120", "click KgGameLogic.m_idxCurWave", "click KgGameLogic.m_curGameLife",
+			"click ScenePlay.on_btn_play_speed", "click ScenePlay.on_btn_play_speed", "click MonProc.s_listMonster Count",
+			"wait 120", "click KgGameLogic.m_idxCurWave", "click KgGameLogic.m_curGameLife", "click MonProc.s_listMonster Count",
 			"key Escape", "click KgGameLogic.is_game_paused", "wait 20", "click KgGameLogic.m_idxCurWave",
 			"click ScenePlay.on_btn_game_pause", "click PopupPause.on_btn_restart", "wait 4",
 			"click KgGameLogic.m_idxCurWave", "click KgGameLogic.get_game_gold", "click MonProc.s_listMonster Count");
@@ -66,6 +67,8 @@ public class PlayTests
 			"ScenePlay.m_game_speed -> X2", "KgGameLogic.get_game_speed -> 1.5", "KgGameLogic.get_game_speed -> 1",
 			"PopupManager.curPopup -> popupPause (GameObject)", "KgGameLogic.is_game_paused -> True", "KgGameLogic.m_idxCurWave -> 1", "KgGameLogic.m_curGameLife -> 20",
 			"KgGameLogic.is_game_paused -> False", "KgGameLogic.m_idxCurWave -> 2");
+		int[] monsters = Start.Values(log, "MonProc.s_listMonster");
+		Assert.True(monsters[0] == monsters[1], log);
 		// the restart builds the stage anew
 		int restart = log.LastIndexOf("[scene] play");
 		Assert.True(log.IndexOf("Loaded Level 1 successed.", restart) > 0, log);
