@@ -91,7 +91,10 @@ public class MagicTower : Agent
 				}
 				else
 				{
-					m_skillBuff[listBuff[n].skill] = new _UnitCurStatRate();
+					if (!m_skillBuff.ContainsKey(listBuff[n].skill))
+					{
+						m_skillBuff[listBuff[n].skill] = new _UnitCurStatRate();
+					}
 					m_skillBuff[listBuff[n].skill].update_buff(listBuff[n], strKey);
 				}
 			}
