@@ -73,7 +73,7 @@ public class MenuUpgradeUnit : MonoBehaviour
         // Slot i shows skills[i + 1], because skills[0] is the base skill shown by m_upgradeBase.
         for (int i = 0; i < m_upgradeSkills.Length; ++i)
         {
-            if (m_upgradeInfo.skills.Count > (i + 1) || _expensionOpen)
+            if (m_upgradeInfo.skills.Count > (i + 1))
             {
                 UpgradeUserData _skill2 = DataManager.instance().get_upgrade_user_data(m_upgradeInfo.skills[i + 1].id, m_upgradeInfo.type);
                 if (_skill2 == null)
