@@ -93,7 +93,7 @@ public class PinchMove : MonoBehaviour
     private void OnMouseDown()
     {
         m_isTouch = true;
-        // m_delta holds the press point in mouse mode, not a summed delta.
+        // m_delta holds the last mouse point in mouse mode, not a summed delta.
         m_delta = Input.mousePosition;
     }
 
@@ -160,11 +160,12 @@ public class PinchMove : MonoBehaviour
 
     private void update_move_by_mouse()
     {
-        Vector2 touchDeltaPosition = Input.GetTouch(0).deltaPosition;
+        Vector2 touchDeltaPosition = (Vector2)Input.mousePosition - m_delta;
+        m_delta = Input.mousePosition;
 
         Vector3 tempPos = m_rectMove.localPosition;
-        // Offset is measured from the press point, which is not reset between drags.
-        tempPos += Input.mousePosition - (Vector3)m_delta;
+        // Offset is measured from the mouse point of the previous drag frame.
+        tempPos += new Vector3(touchDeltaPosition.x, touchDeltaPosition.y);
 
         Vector3 scale = m_rectMove.localScale;
 
