@@ -53,9 +53,11 @@ public class PopupAcceptTerms : PopupBase
         if(m_privacyStatement == true && m_termOfServices == true)
         {
             m_accepted = true;
+            m_btnAccept.gameObject.SetActive(true);
         }
         else
         {
+            m_accepted = false;
             m_btnAccept.gameObject.SetActive(false);
         }
     }
