@@ -74,7 +74,7 @@ public class PopupItemInfo : PopupBase
             duration -= Time.deltaTime;
             if (duration < 0)
             {
-                LoadScene.instance().on_lobby_scene();
+                PopupManager.instance().on_close_one_popup();
                 yield break;
             }
         }
