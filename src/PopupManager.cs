@@ -197,9 +197,9 @@ public class PopupManager : MonoBehaviour {
 						}
 						else
 						{
-							// A stale child reference is cleared but the dialog stays active and
-							// off the stack.
+							// A stale child reference is cleared and the dialog closes.
 							pb . m_curChild	= null;
+							popup.SetActive(false);
 						}
 					}
 					else
@@ -258,6 +258,7 @@ public class PopupManager : MonoBehaviour {
 						else
 						{
 							pb . m_curChild	= null;
+							popup.SetActive(false);
 						}
 					}
 					else
