@@ -475,7 +475,7 @@ public class PopupMapSelect : PopupBase
             var item = group.subItem[j];
             if (item.type == "Money")
             {
-                strText += LocalTextLoader.instance().get_string(string.Format("map_random_item_gold", item.count, item.max));
+                strText += string.Format(LocalTextLoader.instance().get_string("map_random_item_gold"), item.count, item.max);
             }
             else if (item.type == "Food")
             {
@@ -547,9 +547,8 @@ public class PopupMapSelect : PopupBase
             if (null != m_prevDifficulty)
                 m_prevDifficulty.SetActive(false);
 
-            // From here on the clicked object itself is treated as the check mark to hide next
-            // time.
-            m_prevDifficulty = _difficulty;
+            // From here on the check mark of the chosen level is the one to hide next time.
+            m_prevDifficulty = m_modeCheck[level];
             m_prevDifficulty.SetActive(true);
 
             m_difficulty = level;
@@ -817,6 +816,7 @@ public class PopupMapSelect : PopupBase
         {
             trSelect2.gameObject.SetActive(true);
         }
+        m_curHonIndex = _index + 1;
 
         // scrollItem.m_index holds the hon id set in refresh_hon_list, not the list position.
         UnitUserData userData = DataManager.instance().get_unit_user_data(scrollItem.m_index, "Hon");
@@ -1025,6 +1025,12 @@ public class PopupMapSelect : PopupBase
         {
             lock_mercenary(m_mercenarySlot, true);
             return;
+        }
+
+        Button btnMercenary = m_mercenarySlot.GetComponent<Button>();
+        if (null != btnMercenary)
+        {
+            btnMercenary.interactable = true;
         }
 
         UnitUserData userData = DataManager.instance().get_unit_user_data(mercenaryIndex, "Mercenary");
