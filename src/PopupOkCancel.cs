@@ -18,6 +18,7 @@ public class PopupOkCancel : PopupBase
     string m_strName;
     float m_fInitalScale = 0.0f;
     bool m_isPrevEnabled = false;
+    bool m_isClosing = false;
     PopupOkCancel.ClosedDelegate m_callbackOK = null;
     PopupOkCancel.ClosedDelegate m_callbackCancel = null;
 
@@ -59,6 +60,7 @@ public class PopupOkCancel : PopupBase
     public void show_msg_popup(string strMsg, GameObject objCaller, bool withCancel = false, string strName="", Transform _pos = null)
     {
         m_strName = strName;
+        m_isClosing = false;
         m_callbackOK = null;
         m_callbackCancel = null;
         GameObject go = (withCancel == true) ? m_objPopupOkCancel : m_objPopupOk;
@@ -98,6 +100,7 @@ public class PopupOkCancel : PopupBase
     public void show_msg_popup(string strMsg, GameObject objCaller, bool withCancel, string strName, PopupOkCancel.ClosedDelegate _ok, PopupOkCancel.ClosedDelegate _cancel = null, Transform _pos = null)
     {
         m_strName = strName;
+        m_isClosing = false;
         m_callbackOK = _ok;
         m_callbackCancel = _cancel;
         GameObject go = (withCancel == true) ? m_objPopupOkCancel : m_objPopupOk;
@@ -145,12 +148,16 @@ public class PopupOkCancel : PopupBase
 
     public void on_btn_ok()
     {
+        if (m_isClosing) return;
+        m_isClosing = true;
         Helper.tween_scale(m_objCurPopup.transform, m_objCurPopup.transform.transform.localScale.x, 0.01F, 0.08F, Ease.Linear);
         StartCoroutine(co_finalize_popup(true));
     }
 
     public void on_btn_cancel()
     {
+        if (m_isClosing) return;
+        m_isClosing = true;
         Helper.tween_scale(m_objCurPopup.transform, m_objCurPopup.transform.transform.localScale.x, 0.01F, 0.08F, Ease.Linear);
         StartCoroutine(co_finalize_popup(false));
     }
