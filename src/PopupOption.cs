@@ -82,7 +82,7 @@ public class PopupOption : PopupBase
 			bActive = GpgsCloud.instance().Authenticated;
 		}
 
-		if (GpgsCloud.instance().Working)
+		if (GpgsCloud.instance() != null && GpgsCloud.instance().Working)
 		{
 			m_waiting.SetActive(true);
 			m_cover.SetActive(true);
