@@ -67,7 +67,8 @@ public class PopupReward : PopupBase
 		{
             Debug.Log(request.downloadHandler.text);
 			{
-				int result = int.Parse(request.downloadHandler.text);
+				int result;
+				int.TryParse(request.downloadHandler.text, out result);
 				if (result > 0)
 				{
 					Globals G = Globals.instance();
