@@ -419,8 +419,7 @@ public class PopupShop : PopupBase
 		}
 
 		float duration = 2f;
-		// The reward video gets 2 seconds to load. On timeout this path clears m_isOpenFreeChest,
-		// not m_isOpenFreeBomb.
+		// The reward video gets 2 seconds to load. On timeout this path clears m_isOpenFreeBomb.
 		while (GoogleAdMob.instance().IsLoadedRewardVideo == false)
 		{
 			yield return null;
@@ -431,7 +430,7 @@ public class PopupShop : PopupBase
 				TickerMessage.instance().add_text(LocalTextLoader.instance().get_string("ads_failed"));
 				// The popup closes after a 1 second delay, so the failure ticker is seen first.
 				PopupManager.instance().Invoke("close_one_popup", 1f);
-				m_isOpenFreeChest = false;
+				m_isOpenFreeBomb = false;
 				yield break;
 			}
 		}
@@ -464,7 +463,7 @@ public class PopupShop : PopupBase
 		{
 			float duration = 2f;
 			// If no interstitial loads within 2 seconds, the player is sent back to the lobby
-			// scene with no reward. m_isOpenFreeBomb is not cleared on this path.
+			// scene with no reward. m_isOpenFreeBomb is cleared on this path.
 			while (GoogleAdMob.instance().loadedInterstitial == false)
 			{
 				yield return null;
@@ -473,6 +472,7 @@ public class PopupShop : PopupBase
 				if (duration < 0f)
 				{
 					LoadScene.instance().on_lobby_scene();
+					m_isOpenFreeBomb = false;
 					yield break;
 				}
 			}
