@@ -600,6 +600,8 @@ public class PopupTowerUpgrade : PopupBase
 
             // apply skill level
             int nUpPrice = towerData.info.arrSkills[openIndex].price;
+            if (KgGameLogic.instance().get_game_gold() < nUpPrice)
+                return;
             KgGameLogic.instance().update_gold(KgGameLogic.instance().get_game_gold() - nUpPrice);
 
             oldTower.m_unitInfo.arrOpenSkillLevel[skillIndex]++;

@@ -90,13 +90,20 @@ public class TowerTests
 			// once wave 1 has passed, a cannon sells for its sell price (90)
 			new[] { "click ScenePlay.on_btn_start_wave true", "wait 9" },
 			Twice("CT_1", "on_btn_sell").Take(3), new[] { "click PopupTowerUpgrade.m_txtSellPrice" }, Twice("CT_1", "on_btn_sell").Skip(3),
-			new[] { "click KgGameLogic.get_game_gold", "click Agent.s_listTower Count" });
+			new[] { "click KgGameLogic.get_game_gold", "click Agent.s_listTower Count" },
+			// an archer taken to AT_4; with 50 gold left its 100-gold skill is not bought
+			new[] { "click KgGameLogic.update_gold 1000" }, Build("archor", 5), Twice("AT_1", "on_btn_upgrade 0"), Twice("AT_2", "on_btn_upgrade 1"),
+			new[] { "click KgGameLogic.update_gold 50" }, Twice("AT_4", "on_btn_skill_upgrade_1"),
+			new[] { "click KgGameLogic.get_game_gold", "click ArcherTower.m_curData fCriticalRate" });
 
 		Start.InOrder(log, "KgGameLogic.get_game_gold -> 260", "Agent.s_listTower -> 0", "KgGameLogic.get_game_gold -> 160", "Agent.s_listTower -> 1",
 			"PopupTowerUpgrade.m_txtSellPrice -> +100", "KgGameLogic.get_game_gold -> 260", "Agent.s_listTower -> 0",
 			"KgGameLogic.get_game_gold -> 10", "Agent.s_listTower -> 2", "PopupTowerUpgrade.m_txtSellPrice -> +90", "Agent.s_listTower -> 1");
 		int[] gold = Start.Values(log, "KgGameLogic.get_game_gold");
 		// the sale pays 90 on top of what wave 1's kills paid
-		Assert.True(gold.Last() >= 100, log);
+		Assert.True(gold[4] >= 100, log);
+		// no skill without its price: the gold stays (a kill may pay up to 24 meanwhile), the critical rate too
+		Assert.True(gold[5] >= 50 && gold[5] <= 74, log);
+		Start.InOrder(log, "ArcherTower.m_curData -> 1000");
 	}
 }
