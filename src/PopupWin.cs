@@ -204,6 +204,10 @@ public class PopupWin : PopupBase
 	public void on_btn_next_stage()
 	{
 		SoundPool.instance().play_sound("ui_memu_click2", null, 1.00f);
+		for (int i = 0; i < m_btnMenu.Length; i++)
+		{
+			m_btnMenu[i].interactable = false;
+		}
 		// The level goes up before the ad, so the play scene loads the next stage.
 		Globals.instance().m_level++;
 		DOTween.Clear(true);
