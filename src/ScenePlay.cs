@@ -1199,7 +1199,7 @@ public class ScenePlay : MonoBehaviour {
 
     void OnApplicationPause(bool pause) {
         // Going to background pauses the game, except when a result popup is already up.
-        if(PopupManager.instance().curPopup != m_popupWin && PopupManager.instance().curPopup != m_popupLose) {
+        if(pause && PopupManager.instance().curPopup != m_popupWin && PopupManager.instance().curPopup != m_popupLose) {
             show_popup("popupPause", true);
         }
     }
