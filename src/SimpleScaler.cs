@@ -18,7 +18,7 @@ public class SimpleScaler : MonoBehaviour {
             m_sprTarget.transform.DOScaleY (m_fScaleToY, m_fDuration).SetLoops (-1, LoopType.Yoyo);
         } else {
 			m_imgTarget.transform.DOScaleX(m_fScaleToX, m_fDuration).SetLoops (-1, LoopType.Yoyo);
-			m_imgTarget.transform.DOScaleY(m_fScaleToX, m_fDuration).SetLoops (-1, LoopType.Yoyo);
+			m_imgTarget.transform.DOScaleY(m_fScaleToY, m_fDuration).SetLoops (-1, LoopType.Yoyo);
 		}
 	}
 }
