@@ -12,8 +12,8 @@ public class StageInfoLoader : StaticObject
     /// </summary>
     static private StageInfoLoader  s_instance      = null;
     /// <summary>
-    /// Once set it is never cleared, so after any StageInfoLoader is destroyed instance() returns
-    /// null for the rest of the run and callers must check for it.
+    /// Set when the application quits, so during shutdown instance() returns null and callers
+    /// must check for it.
     /// </summary>
     private static bool s_appIsQuitting = false;
 
@@ -48,9 +48,17 @@ public class StageInfoLoader : StaticObject
     }
 
     /// <summary>
-    /// Destroying any instance, including a scene copy, sets the quitting flag.
+    /// Destroying the singleton clears it, so the next instance() call builds a new one.
     /// </summary>
     void OnDestroy()
+    {
+        if (s_instance == this)
+        {
+            s_instance = null;
+        }
+    }
+
+    void OnApplicationQuit()
     {
         s_appIsQuitting = true;
     }
