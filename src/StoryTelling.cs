@@ -82,6 +82,7 @@ public class StoryTelling : MonoBehaviour
 
 	private bool		m_music = false;
     private bool 		m_waitNext = true;
+    private int 		m_actSerial = 0;
 
     private StoryScene  m_story = new StoryScene();
 	private static StoryTelling s_instance = null;
@@ -271,8 +272,9 @@ public class StoryTelling : MonoBehaviour
     {
         // Each ment waits out its own delay. If next was pressed in the meantime, it shows
         // nothing.
+        int serial = m_actSerial;
         yield return new WaitForSeconds(_ment.m_delayTime);
-        if (m_waitNext == false) yield break;
+        if (m_waitNext == false || serial != m_actSerial) yield break;
 
         // Keys are built from the scene id and the xml values, e.g. scene 2 with ment "5" reads
         // "st_2_5".
@@ -295,8 +297,9 @@ public class StoryTelling : MonoBehaviour
 
     IEnumerator co_avatar(StoryAvatar _avatar)
     {
+        int serial = m_actSerial;
         yield return new WaitForSeconds(_avatar.m_delayTime);
-        if (m_waitNext == false) yield break;
+        if (m_waitNext == false || serial != m_actSerial) yield break;
 
         // pos 1 drives the left skeleton; any other value drives the right one.
         if (_avatar.m_pos == 1)
@@ -426,6 +429,7 @@ public class StoryTelling : MonoBehaviour
         {
             // Reset for each act; on_btn_next clears it to end the current act.
             m_waitNext = true;
+            m_actSerial++;
 
             StoryAct act = m_story.m_acts[i];
             if (act != null)
