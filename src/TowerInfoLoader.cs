@@ -74,7 +74,7 @@ public class TowerInfoLoader : StaticObject
 					}
 					else if ( attr.Name == "blt_gap" )
 					{
-						td.fBltGapTime = float.Parse( attr.InnerText );
+						td.fBltGapTime = float.Parse( attr.InnerText, System.Globalization.CultureInfo.InvariantCulture );
 					}
 					else if ( attr.Name == "buy_price" )
 					{
