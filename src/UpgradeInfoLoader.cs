@@ -164,7 +164,7 @@ public class UpgradeInfoLoader : StaticObject
 						}
 						else if ( attr.Name == "prev" )
 						{
-							upLevel.prev = float.Parse( attr.InnerText );
+							upLevel.prev = float.Parse( attr.InnerText, System.Globalization.CultureInfo.InvariantCulture );
 						}
 					}
 
