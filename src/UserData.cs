@@ -403,9 +403,9 @@ public class UserData {
 
     public void add_upgrade_user_data(int _id, string _type, int _level) {
         int n = find_upgrade_user_data(_id, _type);
-        // Updating an existing level does not set m_dirty6; only adding a new entry does.
+        // Updating an existing level and adding a new entry both set m_dirty6.
         if (n >= 0) {
-            m_upgrades[n].lv = _level;
+            m_upgrades[n].lv = _level; m_dirty6 = true;
             return;
         }
         m_upgrades.Add(new UpgradeUserData(_id, _type, _level)); m_dirty6 = true;
