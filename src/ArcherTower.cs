@@ -93,8 +93,8 @@ public class ArcherTower : Agent
         m_curRate.clear();
         m_skillBuff.Clear();
 
-        // Upgrade buffs with a negative skill index change base stats. Others get a fresh rate
-        // object per skill index, so a later buff for the same skill replaces an earlier one.
+        // Upgrade buffs with a negative skill index change base stats. Others are summed in one
+        // rate object per skill index.
         if (KgGameLogic.instance().m_dicUpgradeBuff.ContainsKey("Archer"))
         {
             List<_UpgradeBuff> temp = KgGameLogic.instance().m_dicUpgradeBuff["Archer"];
@@ -104,7 +104,8 @@ public class ArcherTower : Agent
                     m_curRate.update_buff(temp[i], strKey);
                 else
                 {
-                    m_skillBuff[temp[i].skill] = new _UnitCurStatRate();
+                    if (!m_skillBuff.ContainsKey(temp[i].skill))
+                        m_skillBuff[temp[i].skill] = new _UnitCurStatRate();
                     m_skillBuff[temp[i].skill].update_buff(temp[i], strKey);
                 }
             }

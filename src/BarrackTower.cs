@@ -113,9 +113,12 @@ public class BarrackTower : Agent
 				}
 				else
 				{
-					_UnitCurStatRate statRate = new _UnitCurStatRate();
-
-					statRate.clear();
+					_UnitCurStatRate statRate;
+					if (!m_skillBuff.TryGetValue(listUpgrade[i].skill, out statRate))
+					{
+						statRate = new _UnitCurStatRate();
+						statRate.clear();
+					}
 					statRate.update_buff(listUpgrade[i], strKey);
 
 					m_skillBuff[listUpgrade[i].skill] = statRate;

@@ -72,7 +72,7 @@ public struct _UnitCurStat
 /// Summed upgrade buffs for one unit: a flat bonus and a percent (stored as a fraction) per stat.
 /// The buff attributes are the stat names, "arx" for attack range, and a "_p" suffix for percent.
 /// </summary>
-public struct _UnitCurStatRate
+public class _UnitCurStatRate
 {
 	public float fHp, fHpP;
 	public float fSpeed, fSpeedP;
@@ -84,7 +84,8 @@ public struct _UnitCurStatRate
 
 	public void clear()
 	{
-		this = new _UnitCurStatRate();
+		fHp = fHpP = fSpeed = fSpeedP = fAp = fApP = fDp = fDpP = 0;
+		fMap = fMapP = fMdp = fMdpP = fAttackRange = fAttackRangeP = 0;
 	}
 
 	/// <summary>
