@@ -51,7 +51,8 @@ public class BundleManager : StaticObject
 
     void OnDestroy()
     {
-        s_appIsQuitting = true;
+        if (s_instance == this)
+            s_appIsQuitting = true;
     }
 
     public void init()

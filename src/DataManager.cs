@@ -133,7 +133,8 @@ public class DataManager : StaticObject
 
     void OnDestroy()
     {
-        s_appIsQuitting = true;
+        if (s_instance == this)
+            s_appIsQuitting = true;
     }
 
     void OnApplicationQuit()

@@ -441,7 +441,8 @@ public class FighterInfoLoader : StaticObject
 
 	void OnDestroy()
 	{
-		s_appIsQuitting = true;
+		if (s_instance == this)
+			s_appIsQuitting = true;
 	}
 
 	public void load()

@@ -740,7 +740,8 @@ public class Globals : StaticObject
 
     private void OnDestroy()
     {
-        s_appIsQuitting = true;
+        if (s_instance == this)
+            s_appIsQuitting = true;
     }
 
     /// <summary>

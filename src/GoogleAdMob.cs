@@ -76,7 +76,8 @@ public class GoogleAdMob : StaticObject
 
     void OnDestroy()
     {
-        s_appIsQuitting = true;
+        if (s_instance == this)
+            s_appIsQuitting = true;
     }
 
     /// <summary>

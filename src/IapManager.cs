@@ -41,7 +41,8 @@ public class IapManager : StaticObject, IStoreListener
 
     void OnDestroy()
     {
-        s_appIsQuitting = true;
+        if (s_instance == this)
+            s_appIsQuitting = true;
     } 
     
     public static string PID_DIA_200 = "wd.hdk.dia200";

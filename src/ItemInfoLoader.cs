@@ -615,7 +615,8 @@ public class ItemInfoLoader : StaticObject
 
 	void OnDestroy()
 	{
-		s_appIsQuitting = true;	
+		if (s_instance == this)
+			s_appIsQuitting = true;	
 	}
 
 	/// <summary>

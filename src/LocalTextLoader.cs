@@ -63,7 +63,8 @@ public class LocalTextLoader : StaticObject
 
 	void OnDestroy()
 	{
-		s_appIsQuitting = true;
+		if (s_instance == this)
+			s_appIsQuitting = true;
 	}
 	//-------------------------------------------------------------------
 	void init(string _lang)

@@ -42,7 +42,8 @@ public class TowerInfoLoader : StaticObject
 
 	void OnDestroy()
 	{
-		s_appIsQuitting = true;
+		if (s_instance == this)
+			s_appIsQuitting = true;
 	}
 
 	public void load()

@@ -56,7 +56,8 @@ public class UpgradeInfoLoader : StaticObject
 
 	void OnDestroy()
 	{
-		s_appIsQuitting = true;
+		if (s_instance == this)
+			s_appIsQuitting = true;
 	}
 
 	/// <summary>

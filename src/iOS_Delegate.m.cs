@@ -44,7 +44,8 @@ public class iOS_Delegate : StaticObject
     
     void OnDestroy()
     {
-        s_appIsQuitting = true;
+        if (s_instance == this)
+            s_appIsQuitting = true;
     }
     
     #endregion
