@@ -944,33 +944,33 @@ public class Agent : KgUnit
 
             if (trigger.op == "<")
             {
-                if (fHpP < float.Parse(trigger.value[0]))
+                if (fHpP < float.Parse(trigger.value[0], System.Globalization.CultureInfo.InvariantCulture))
                 {
                     return true;
                 }
             }
             else if (trigger.op == "<=")
             {
-                if (fHpP <= float.Parse(trigger.value[0]))
+                if (fHpP <= float.Parse(trigger.value[0], System.Globalization.CultureInfo.InvariantCulture))
                 {
                     return true;
                 }
             }
             else if (trigger.op == ">")
             {
-                if (fHpP > float.Parse(trigger.value[0]))
+                if (fHpP > float.Parse(trigger.value[0], System.Globalization.CultureInfo.InvariantCulture))
                 {
                     return true;
                 }
             }
             else if (trigger.op == ">=")
             {
-                if (fHpP >= float.Parse(trigger.value[0]))
+                if (fHpP >= float.Parse(trigger.value[0], System.Globalization.CultureInfo.InvariantCulture))
                 {
                     return true;
                 }
             }
-            else if (fHpP == float.Parse(trigger.value[0]))
+            else if (fHpP == float.Parse(trigger.value[0], System.Globalization.CultureInfo.InvariantCulture))
             {
                 return true;
             }
@@ -987,7 +987,7 @@ public class Agent : KgUnit
                 idx = m_nLevel;
             }
 
-            float fRange = float.Parse(trigger.value[idx]);
+            float fRange = float.Parse(trigger.value[idx], System.Globalization.CultureInfo.InvariantCulture);
 
             // The range is widened first by a percentage, then by a flat amount. For example, base
             // 100 with fAttackRangeP 0.1 and fAttackRange 10 gives 120.
@@ -1073,7 +1073,7 @@ public class Agent : KgUnit
             {
                 // A rollback param on the exec func overrides the skill cooldown that the passive
                 // state uses.
-                fCoolTime = float.Parse(skill.funcs[skill.execFunc].param["rollback"][0]);
+                fCoolTime = float.Parse(skill.funcs[skill.execFunc].param["rollback"][0], System.Globalization.CultureInfo.InvariantCulture);
             }
         }
 
@@ -1213,7 +1213,7 @@ public class Agent : KgUnit
 
             // A Pos target is a fixed offset from this unit, taken from the x and y params at the
             // clamped level.
-            target.curPos.Add(transform.localPosition + new Vector3(float.Parse(target.param["x"][idxX]), float.Parse(target.param["y"][idxX])));
+            target.curPos.Add(transform.localPosition + new Vector3(float.Parse(target.param["x"][idxX], System.Globalization.CultureInfo.InvariantCulture), float.Parse(target.param["y"][idxX], System.Globalization.CultureInfo.InvariantCulture)));
             return 1;
         }
 
@@ -1370,7 +1370,7 @@ public class Agent : KgUnit
                 vPos += (monTarget.get_direction() * (_duration * monTarget.get_move_speed()));
                 vPos.z = 0.0f;
 
-                target.curPos.Add(vPos + new Vector3(float.Parse(target.param["dx"][idxDx]), float.Parse(target.param["dy"][idxDx])));
+                target.curPos.Add(vPos + new Vector3(float.Parse(target.param["dx"][idxDx], System.Globalization.CultureInfo.InvariantCulture), float.Parse(target.param["dy"][idxDx], System.Globalization.CultureInfo.InvariantCulture)));
             }
 
             // TargetPos returns the number of positions accumulated in curPos, which may include
@@ -1913,8 +1913,8 @@ public class Agent : KgUnit
                 idx = m_nLevel;
             }
 
-            float fMap = m_curData.fMap + float.Parse(func.param["map"][idx]);
-            float fMapMax = m_curData.fMapMax + float.Parse(func.param["map_max"][idx]);
+            float fMap = m_curData.fMap + float.Parse(func.param["map"][idx], System.Globalization.CultureInfo.InvariantCulture);
+            float fMapMax = m_curData.fMapMax + float.Parse(func.param["map_max"][idx], System.Globalization.CultureInfo.InvariantCulture);
 
             if (null != growth)
             {
@@ -1953,8 +1953,8 @@ public class Agent : KgUnit
                 idx = m_nLevel;
             }
 
-            float fMap = m_curData.fMap + float.Parse(func.param["amap"][idx]);
-            float fMapMax = m_curData.fMapMax + float.Parse(func.param["map_max"][idx]);
+            float fMap = m_curData.fMap + float.Parse(func.param["amap"][idx], System.Globalization.CultureInfo.InvariantCulture);
+            float fMapMax = m_curData.fMapMax + float.Parse(func.param["map_max"][idx], System.Globalization.CultureInfo.InvariantCulture);
 
             if (null != growth)
             {
@@ -1991,7 +1991,7 @@ public class Agent : KgUnit
             // The ap_p value is a percentage of the attacker's own max HP. For example, max HP 200
             // and ap_p 10 give fAp 20, a base minimum of 10 and, at accuracy 0.5, fRate 10, so the
             // roll runs from 20 to 30.
-            float fRatio = float.Parse(func.param["ap_p"][idx]) * 0.01f;
+            float fRatio = float.Parse(func.param["ap_p"][idx], System.Globalization.CultureInfo.InvariantCulture) * 0.01f;
             float fAp = m_fMaxHp * fRatio;
             float fRatio2 = fAp * 0.5f;
 
@@ -2040,8 +2040,8 @@ public class Agent : KgUnit
                 idx = m_nLevel;
             }
 
-            float fAp = float.Parse(func.param["aap"][idx]);
-            float fApMax = float.Parse(func.param["ap_max"][idx]);
+            float fAp = float.Parse(func.param["aap"][idx], System.Globalization.CultureInfo.InvariantCulture);
+            float fApMax = float.Parse(func.param["ap_max"][idx], System.Globalization.CultureInfo.InvariantCulture);
 
             if (null != growth)
             {
@@ -2093,8 +2093,8 @@ public class Agent : KgUnit
                     idx = m_nLevel;
                 }
 
-                fAp += float.Parse(func.param["ap"][idx]);
-                fApMax += float.Parse(func.param["ap_max"][idx]);
+                fAp += float.Parse(func.param["ap"][idx], System.Globalization.CultureInfo.InvariantCulture);
+                fApMax += float.Parse(func.param["ap_max"][idx], System.Globalization.CultureInfo.InvariantCulture);
             }
 
             float fRate = (fApMax - fAp) * m_curData.fAccuracy;
@@ -2353,7 +2353,7 @@ public class Agent : KgUnit
         {
             idx = m_nLevel;
         }
-        float delay = float.Parse(func.param["delay"][idx]);
+        float delay = float.Parse(func.param["delay"][idx], System.Globalization.CultureInfo.InvariantCulture);
         yield return StartCoroutine(co_wait_for_time(delay));
 
         idx = func.param["duration"].Length - 1;
@@ -2361,7 +2361,7 @@ public class Agent : KgUnit
         {
             idx = m_nLevel;
         }
-        float duration = float.Parse(func.param["duration"][idx]);
+        float duration = float.Parse(func.param["duration"][idx], System.Globalization.CultureInfo.InvariantCulture);
 
         // The damage ticks stop at game over, at this unit's death or after count ticks, and wait
         // duration between ticks.
@@ -2571,7 +2571,7 @@ public class Agent : KgUnit
                     idx = m_nLevel;
                 }
 
-                fRadius = float.Parse(func.param["radius"][idx]);
+                fRadius = float.Parse(func.param["radius"][idx], System.Globalization.CultureInfo.InvariantCulture);
             }
 
             for(int i = 0; i < s_listAlly.Count; ++i)

@@ -125,9 +125,9 @@ public class ArcherTower : Agent
                 // An entry that has both keys counts only as flat "cooltime". "cooltime_p" is a
                 // whole percent: 10 becomes 0.1.
                 if(temp[i].dicStat.ContainsKey("cooltime"))
-                    m_cooltimeA += float.Parse(temp[i].dicStat["cooltime"][0]);
+                    m_cooltimeA += float.Parse(temp[i].dicStat["cooltime"][0], System.Globalization.CultureInfo.InvariantCulture);
                 else if (temp[i].dicStat.ContainsKey("cooltime_p"))
-                    m_cooltimeP += (float.Parse(temp[i].dicStat["cooltime_p"][0]) * 0.01f);
+                    m_cooltimeP += (float.Parse(temp[i].dicStat["cooltime_p"][0], System.Globalization.CultureInfo.InvariantCulture) * 0.01f);
             }
         }
 
@@ -138,9 +138,9 @@ public class ArcherTower : Agent
             for (int i = 0; i < temp.Count; ++i)
             {
                 if (temp[i].dicStat.ContainsKey("cooltime"))
-                    m_cooltimeSkill1A += float.Parse(temp[i].dicStat["cooltime"][0]);
+                    m_cooltimeSkill1A += float.Parse(temp[i].dicStat["cooltime"][0], System.Globalization.CultureInfo.InvariantCulture);
                 else if (temp[i].dicStat.ContainsKey("cooltime_p"))
-                    m_cooltimeSkill1P += (float.Parse(temp[i].dicStat["cooltime_p"][0]) * 0.01f);
+                    m_cooltimeSkill1P += (float.Parse(temp[i].dicStat["cooltime_p"][0], System.Globalization.CultureInfo.InvariantCulture) * 0.01f);
             }
         }
 
@@ -627,12 +627,12 @@ public class ArcherTower : Agent
         if (nLevel > m_nLevel)
             nLevel = m_nLevel;
 
-        float fCritical = float.Parse(func.param["critical"][nLevel]);
+        float fCritical = float.Parse(func.param["critical"][nLevel], System.Globalization.CultureInfo.InvariantCulture);
         nLevel = func.param["cri_rate"].Length - 1;
         if (nLevel > m_nLevel)
             nLevel = m_nLevel;
 
-        float fCriticalRate = float.Parse(func.param["cri_rate"][nLevel]);
+        float fCriticalRate = float.Parse(func.param["cri_rate"][nLevel], System.Globalization.CultureInfo.InvariantCulture);
         // Adds to the current critical values on each run, so repeated calls stack until the data
         // is loaded again.
         m_curData.fCritical += fCritical;
@@ -663,7 +663,7 @@ public class ArcherTower : Agent
             if (nLevel > m_nLevel)
                 nLevel = m_nLevel;
 
-            fRadius = float.Parse(func.param["radius"][nLevel]);
+            fRadius = float.Parse(func.param["radius"][nLevel], System.Globalization.CultureInfo.InvariantCulture);
         }
 
         // Repeats until game over. The wait is 5 s base with the ArcherSkill1 cooldown bonuses
@@ -768,7 +768,7 @@ public class ArcherTower : Agent
             if (nLevel > m_nLevel)
                 nLevel = m_nLevel;
 
-            fRadius = float.Parse(func.param["radius"][nLevel]);
+            fRadius = float.Parse(func.param["radius"][nLevel], System.Globalization.CultureInfo.InvariantCulture);
         }
 
         while (KgGameLogic.s_isGameOver == false)

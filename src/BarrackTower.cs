@@ -534,7 +534,7 @@ public class BarrackTower : Agent
         {
             int param_idx = func.param["hp"].Length - 1;
             if (param_idx > skill.level) param_idx = skill.level;
-            fHP = float.Parse(func.param["hp"][param_idx]);
+            fHP = float.Parse(func.param["hp"][param_idx], System.Globalization.CultureInfo.InvariantCulture);
 
             if (!search_target(ref skill))
             {
@@ -584,7 +584,7 @@ public class BarrackTower : Agent
         {
             int param_idx = func.param["back"].Length - 1;
             if (param_idx > skill.level) param_idx = skill.level;
-            fBack = float.Parse(func.param["back"][param_idx]);
+            fBack = float.Parse(func.param["back"][param_idx], System.Globalization.CultureInfo.InvariantCulture);
 
             param_idx = func.param["rand"].Length - 1;
             if (param_idx > skill.level) param_idx = skill.level;

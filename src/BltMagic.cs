@@ -170,7 +170,7 @@ public class BltMagic : KgUnit
 		float fTime = 1 + tower.m_cooltimeTypeAP * 1 + tower.m_cooltimeTypeAA * 1;
 		_FuncParam	func = m_skill.funcs[m_skill.bullet];
 		// The duration entry is always read at index 0 and does not vary by level.
-		float fRemainTime = float.Parse(func.param["duration"][0]);
+		float fRemainTime = float.Parse(func.param["duration"][0], System.Globalization.CultureInfo.InvariantCulture);
 		float fLevelTime = fRemainTime;
 		int nIndex = 0;
 
@@ -190,7 +190,7 @@ public class BltMagic : KgUnit
 			if (fLevelTime - fRemainTime > fTime)
 			{
 				fLevelTime -= fTime;
-				cb_beam_damage(float.Parse(func.param["damage"][nIndex]));
+				cb_beam_damage(float.Parse(func.param["damage"][nIndex], System.Globalization.CultureInfo.InvariantCulture));
 				nIndex++;
 				// Damage steps through the list one entry per tick and then stays on the last
 				// entry.
@@ -313,7 +313,7 @@ public class BltMagic : KgUnit
 			{
 				nIdx = m_parent.m_nLevel;
 			}
-			fRadius = float.Parse(func.param["radius"][nIdx]);
+			fRadius = float.Parse(func.param["radius"][nIdx], System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		for (int n = 0; n < MonProc.s_listMonster.Count; n++)
@@ -366,7 +366,7 @@ public class BltMagic : KgUnit
 					{
 						nIdx = m_parent.m_nLevel;
 					}
-					fRadius = float.Parse(func.param["radius"][nIdx]);
+					fRadius = float.Parse(func.param["radius"][nIdx], System.Globalization.CultureInfo.InvariantCulture);
 				}
 
 				for (int n = 0; n < MonProc.s_listMonster.Count; n++)

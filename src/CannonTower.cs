@@ -146,11 +146,11 @@ public class CannonTower : Agent {
             {
                 if (curBuff[i].dicStat.ContainsKey("cooltime"))
                 {                    
-                    m_cooltimeA += float.Parse(curBuff[i].dicStat["cooltime"][0]);
+                    m_cooltimeA += float.Parse(curBuff[i].dicStat["cooltime"][0], System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else if (curBuff[i].dicStat.ContainsKey("cooltime_p"))
                 {
-                    m_cooltimeP += float.Parse(curBuff[i].dicStat["cooltime_p"][0]) * 0.01f;
+                    m_cooltimeP += float.Parse(curBuff[i].dicStat["cooltime_p"][0], System.Globalization.CultureInfo.InvariantCulture) * 0.01f;
                 }
             }
         }

@@ -146,13 +146,13 @@ public class CannonTower1 : Agent
 			{
 				if(listBuff[i].dicStat.ContainsKey("cooltime"))
 				{
-					m_cooltimeA += float.Parse(listBuff[i].dicStat["cooltime"][0]);
+					m_cooltimeA += float.Parse(listBuff[i].dicStat["cooltime"][0], System.Globalization.CultureInfo.InvariantCulture);
 				}
 				else if(listBuff[i].dicStat.ContainsKey("cooltime_p"))
 				{
 					// The percent value becomes a fraction, e.g. 20 gives 0.2, which later adds
 					// 20% of the base cooldown.
-					m_cooltimeP += float.Parse(listBuff[i].dicStat["cooltime_p"][0]) * 0.01f;
+					m_cooltimeP += float.Parse(listBuff[i].dicStat["cooltime_p"][0], System.Globalization.CultureInfo.InvariantCulture) * 0.01f;
 				}
 			}
 		}

@@ -503,7 +503,7 @@ public class FighterInfoLoader : StaticObject
 					if( xmlAttribute.Name == "dp" || xmlAttribute.Name == "mdp" || xmlAttribute.Name == "accuracy" )
 					{
 						// dp, mdp and accuracy growth are stored as fractions, so 5 becomes 0.05.
-						for( int l = 0; l < vals.Length; ++l ) vls[l] = float.Parse( vals[l] ) * 0.01f;
+						for( int l = 0; l < vals.Length; ++l ) vls[l] = float.Parse( vals[l] , System.Globalization.CultureInfo.InvariantCulture) * 0.01f;
 						// A repeated attribute name, either within one growth node or across
 						// several nodes, keeps only the last value.
 						monster.growth[xmlAttribute.Name] = vls;
@@ -511,12 +511,12 @@ public class FighterInfoLoader : StaticObject
 					else if( xmlAttribute.Name == "cri_rate" )
 					{
 						// cri_rate growth is scaled up, so 0.5 becomes 50.
-						for( int l = 0; l < vals.Length; ++l ) vls[l] = float.Parse( vals[l] ) * 100;
+						for( int l = 0; l < vals.Length; ++l ) vls[l] = float.Parse( vals[l] , System.Globalization.CultureInfo.InvariantCulture) * 100;
 						monster.growth[xmlAttribute.Name] = vls;
 					}
 					else
 					{
-						for( int l = 0; l < vals.Length; ++l ) vls[l] = float.Parse( vals[l] );
+						for( int l = 0; l < vals.Length; ++l ) vls[l] = float.Parse( vals[l] , System.Globalization.CultureInfo.InvariantCulture);
 						monster.growth[xmlAttribute.Name] = vls;
 					}
 

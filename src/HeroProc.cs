@@ -188,7 +188,7 @@ public class HeroProc : WarriorProc
 		float fRevive = c_fReviveTime;
 		if (null != m_unitInfo.dicInfo && m_unitInfo.dicInfo.ContainsKey("revive_time"))
 		{
-			fRevive = float.Parse(m_unitInfo.dicInfo["revive_time"]);
+			fRevive = float.Parse(m_unitInfo.dicInfo["revive_time"], System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		StartCoroutine(co_revive(_wait + fRevive));

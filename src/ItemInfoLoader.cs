@@ -302,11 +302,11 @@ public class ItemInfoLoader : StaticObject
 				}
 				else if(attr.Name == "value")
 				{
-					info.fValue = float.Parse(attr.InnerText);
+					info.fValue = float.Parse(attr.InnerText, System.Globalization.CultureInfo.InvariantCulture);
 				}
 				else if(attr.Name == "value2")
 				{
-					info.fValue2 = float.Parse(attr.InnerText);
+					info.fValue2 = float.Parse(attr.InnerText, System.Globalization.CultureInfo.InvariantCulture);
 				}
 			}
 
@@ -504,7 +504,7 @@ public class ItemInfoLoader : StaticObject
 						}
 						else if(_item.Name == "percent")
 						{
-							info.upgradeInfo.percent = float.Parse(_item.InnerText);
+							info.upgradeInfo.percent = float.Parse(_item.InnerText, System.Globalization.CultureInfo.InvariantCulture);
 						}
 					}
 				}
@@ -548,7 +548,7 @@ public class ItemInfoLoader : StaticObject
 						}
 						else if(_subItem.Name == "percent")
 						{
-							_item.percent = float.Parse(_subItem.InnerText);
+							_item.percent = float.Parse(_subItem.InnerText, System.Globalization.CultureInfo.InvariantCulture);
 						}
 					}
 
@@ -592,7 +592,7 @@ public class ItemInfoLoader : StaticObject
 						}
 						else if(_subItem.Name == "percent")
 						{
-							_item.percent = float.Parse(_subItem.InnerText);
+							_item.percent = float.Parse(_subItem.InnerText, System.Globalization.CultureInfo.InvariantCulture);
 						}
 					}
 
@@ -660,7 +660,7 @@ public class ItemInfoLoader : StaticObject
 					}
 					else if(_attr.Name == "percent")
 					{
-						_item.percent = float.Parse(_attr.InnerText);
+						_item.percent = float.Parse(_attr.InnerText, System.Globalization.CultureInfo.InvariantCulture);
 					}
 				}
 				

@@ -267,21 +267,21 @@ public class KgGameLogic : MonoBehaviour
 			{
 				if (lstBuff[i].dicStat.ContainsKey("ap"))
 				{
-					m_meteorDamageA += float.Parse(lstBuff[i].dicStat["ap"][0]);
+					m_meteorDamageA += float.Parse(lstBuff[i].dicStat["ap"][0], System.Globalization.CultureInfo.InvariantCulture);
 				}
 				else if (lstBuff[i].dicStat.ContainsKey("ap_p"))
 				{
 					// Keys ending in _p are percentages stored as whole numbers. For example, "20"
 					// becomes 0.2.
-					m_meteorDamageP += float.Parse(lstBuff[i].dicStat["ap_p"][0])*0.01f;
+					m_meteorDamageP += float.Parse(lstBuff[i].dicStat["ap_p"][0], System.Globalization.CultureInfo.InvariantCulture)*0.01f;
 				}
 				else if (lstBuff[i].dicStat.ContainsKey("arx"))
 				{
-					m_meteorRangeA += float.Parse(lstBuff[i].dicStat["arx"][0]);
+					m_meteorRangeA += float.Parse(lstBuff[i].dicStat["arx"][0], System.Globalization.CultureInfo.InvariantCulture);
 				}
 				else if (lstBuff[i].dicStat.ContainsKey("arx_p"))
 				{
-					m_meteorRangeP += float.Parse(lstBuff[i].dicStat["arx_p"][0])*0.01f;
+					m_meteorRangeP += float.Parse(lstBuff[i].dicStat["arx_p"][0], System.Globalization.CultureInfo.InvariantCulture)*0.01f;
 				}
 			}
 		}
@@ -295,11 +295,11 @@ public class KgGameLogic : MonoBehaviour
 			{
 				if (lstBuff[i].dicStat.ContainsKey("cooltime"))
 				{
-					m_meteorCooltimeA += float.Parse(lstBuff[i].dicStat["cooltime"][0]);
+					m_meteorCooltimeA += float.Parse(lstBuff[i].dicStat["cooltime"][0], System.Globalization.CultureInfo.InvariantCulture);
 				}
 				else if (lstBuff[i].dicStat.ContainsKey("cooltime_p"))
 				{
-					m_meteorCooltimeP += float.Parse(lstBuff[i].dicStat["cooltime_p"][0])*0.01f;
+					m_meteorCooltimeP += float.Parse(lstBuff[i].dicStat["cooltime_p"][0], System.Globalization.CultureInfo.InvariantCulture)*0.01f;
 				}
 			}
 		}
@@ -312,7 +312,7 @@ public class KgGameLogic : MonoBehaviour
 			{
 				if (lstBuff[i].dicStat.ContainsKey("stun"))
 				{
-					m_meteorStun += float.Parse(lstBuff[i].dicStat["stun"][0]);
+					m_meteorStun += float.Parse(lstBuff[i].dicStat["stun"][0], System.Globalization.CultureInfo.InvariantCulture);
 				}
 			}
 		}
@@ -326,11 +326,11 @@ public class KgGameLogic : MonoBehaviour
 			{
 				if (lstBuff[i].dicStat.ContainsKey("cooltime"))
 				{
-					m_honEnergyCooltimeA += float.Parse(lstBuff[i].dicStat["cooltime"][0]);
+					m_honEnergyCooltimeA += float.Parse(lstBuff[i].dicStat["cooltime"][0], System.Globalization.CultureInfo.InvariantCulture);
 				}
 				else if (lstBuff[i].dicStat.ContainsKey("cooltime_p"))
 				{
-					m_honEnergyCooltimeP += float.Parse(lstBuff[i].dicStat["cooltime_p"][0])*0.01f;
+					m_honEnergyCooltimeP += float.Parse(lstBuff[i].dicStat["cooltime_p"][0], System.Globalization.CultureInfo.InvariantCulture)*0.01f;
 				}
 			}
 		}
@@ -1483,7 +1483,7 @@ public class KgGameLogic : MonoBehaviour
             if (len > bltBomb.m_parent.m_nLevel)
                 len = bltBomb.m_parent.m_nLevel;
 
-            bombAffectRadius = float.Parse(skillFunc.param["radius"][len]);
+            bombAffectRadius = float.Parse(skillFunc.param["radius"][len], System.Globalization.CultureInfo.InvariantCulture);
         }
 
         for (int i = 0; i < MonProc.s_listMonster.Count; i++)
@@ -1584,7 +1584,7 @@ public class KgGameLogic : MonoBehaviour
             if (len > bltBomb.m_parent.m_nLevel)
                 len = bltBomb.m_parent.m_nLevel;
 
-            bombAffectRadius = float.Parse(skillFunc.param["radius"][len]);
+            bombAffectRadius = float.Parse(skillFunc.param["radius"][len], System.Globalization.CultureInfo.InvariantCulture);
         }
 
         for (int i = 0; i < MonProc.s_listMonster.Count; i++)
@@ -2583,7 +2583,7 @@ public class KgGameLogic : MonoBehaviour
 	    var mercenary = FighterInfoLoader.instance().get_data(strId);
 	    // life_time and summon_count come from mercenary data. A count of 2 or 3 spreads summons
 	    // 30 units apart, 0.1 s apart. Any other count summons one.
-	    float lifeTime = float.Parse(mercenary.info.dicInfo["life_time"]);
+	    float lifeTime = float.Parse(mercenary.info.dicInfo["life_time"], System.Globalization.CultureInfo.InvariantCulture);
 	    int count = int.Parse(mercenary.info.dicInfo["summon_count"]);
 
 	    if (count == 2)

@@ -209,7 +209,7 @@ public class KgUnit: MonoBehaviour
                         _stat.fHp = new float[strTempList.Length];
                         for (int k = 0; k < strTempList.Length; ++k)
                         {
-                            _stat.fHp[k] = float.Parse(strTempList[k]);
+                            _stat.fHp[k] = float.Parse(strTempList[k], System.Globalization.CultureInfo.InvariantCulture);
                         }
                     }
                     else if(attr.Name == "speed")
@@ -218,7 +218,7 @@ public class KgUnit: MonoBehaviour
                         _stat.fSpeed = new float[strTempList.Length];
                         for (int k = 0; k < strTempList.Length; ++k)
                         {
-                            _stat.fSpeed[k] = float.Parse(strTempList[k]);
+                            _stat.fSpeed[k] = float.Parse(strTempList[k], System.Globalization.CultureInfo.InvariantCulture);
                         }
                     }
                     else if (attr.Name == "range")
@@ -227,7 +227,7 @@ public class KgUnit: MonoBehaviour
                         _stat.fMoveRange = new float[strTempList.Length];
                         for (int k = 0; k < strTempList.Length; ++k)
                         {
-                            _stat.fMoveRange[k] = float.Parse(strTempList[k]);
+                            _stat.fMoveRange[k] = float.Parse(strTempList[k], System.Globalization.CultureInfo.InvariantCulture);
                         }
                     }
                     else if (attr.Name == "heal")
@@ -236,7 +236,7 @@ public class KgUnit: MonoBehaviour
                         _stat.fHeal = new float[strTempList.Length];
                         for (int k = 0; k < strTempList.Length; ++k)
                         {
-                            _stat.fHeal[k] = float.Parse(strTempList[k]);
+                            _stat.fHeal[k] = float.Parse(strTempList[k], System.Globalization.CultureInfo.InvariantCulture);
                         }
                     }
                     else if (attr.Name == "ap")
@@ -245,7 +245,7 @@ public class KgUnit: MonoBehaviour
                         _stat.fAp = new float[strTempList.Length];
                         for (int k = 0; k < strTempList.Length; ++k)
                         {
-                            _stat.fAp[k] = float.Parse(strTempList[k]);
+                            _stat.fAp[k] = float.Parse(strTempList[k], System.Globalization.CultureInfo.InvariantCulture);
                         }
                     }
                     else if (attr.Name == "ap_max")
@@ -254,7 +254,7 @@ public class KgUnit: MonoBehaviour
                         _stat.fApMax = new float[strTempList.Length];
                         for (int k = 0; k < strTempList.Length; ++k)
                         {
-                            _stat.fApMax[k] = float.Parse(strTempList[k]);
+                            _stat.fApMax[k] = float.Parse(strTempList[k], System.Globalization.CultureInfo.InvariantCulture);
                         }
                     }
                     else if (attr.Name == "dp")
@@ -263,7 +263,7 @@ public class KgUnit: MonoBehaviour
                         _stat.fDp = new float[strTempList.Length];
                         for (int k = 0; k < strTempList.Length; ++k)
                         {
-                            _stat.fDp[k] = float.Parse(strTempList[k]);
+                            _stat.fDp[k] = float.Parse(strTempList[k], System.Globalization.CultureInfo.InvariantCulture);
                         }
                     }
                     else if (attr.Name == "map")
@@ -272,7 +272,7 @@ public class KgUnit: MonoBehaviour
                         _stat.fMap = new float[strTempList.Length];
                         for (int k = 0; k < strTempList.Length; ++k)
                         {
-                            _stat.fMap[k] = float.Parse(strTempList[k]);
+                            _stat.fMap[k] = float.Parse(strTempList[k], System.Globalization.CultureInfo.InvariantCulture);
                         }
                     }
                     else if (attr.Name == "map_max")
@@ -281,7 +281,7 @@ public class KgUnit: MonoBehaviour
                         _stat.fMapMax = new float[strTempList.Length];
                         for (int k = 0; k < strTempList.Length; ++k)
                         {
-                            _stat.fMapMax[k] = float.Parse(strTempList[k]);
+                            _stat.fMapMax[k] = float.Parse(strTempList[k], System.Globalization.CultureInfo.InvariantCulture);
                         }
                     }
 			        else if (attr.Name == "mdp")
@@ -290,7 +290,7 @@ public class KgUnit: MonoBehaviour
 				        _stat.fMdp = new float[strTempList.Length];
 				        for( int k=0; k<strTempList.Length; ++k )
 				        {
-					        _stat.fMdp[k] = float.Parse( strTempList[k] );
+					        _stat.fMdp[k] = float.Parse( strTempList[k] , System.Globalization.CultureInfo.InvariantCulture);
 				        }
 			        }
 			        else if (attr.Name == "accuracy")
@@ -301,7 +301,7 @@ public class KgUnit: MonoBehaviour
 				        {
 					        // Accuracy is written as a percent and stored as a fraction, so 85
 					        // becomes 0.85.
-					        _stat.fAccuracy[k] = float.Parse( strTempList[k] ) * 0.01f;
+					        _stat.fAccuracy[k] = float.Parse( strTempList[k] , System.Globalization.CultureInfo.InvariantCulture) * 0.01f;
 				        }
 			        }
 			        else if (attr.Name == "critical")
@@ -310,7 +310,7 @@ public class KgUnit: MonoBehaviour
 				        _stat.fCritical = new float[strTempList.Length];
 				        for( int k=0; k<strTempList.Length; ++k )
 				        {
-					        _stat.fCritical[k] = float.Parse( strTempList[k] );
+					        _stat.fCritical[k] = float.Parse( strTempList[k] , System.Globalization.CultureInfo.InvariantCulture);
 				        }
 			        }
 			        else if (attr.Name == "cri_rate")
@@ -320,7 +320,7 @@ public class KgUnit: MonoBehaviour
 				        for( int k=0; k<strTempList.Length; ++k )
 				        {
 					        // This is scaled the other way, so 0.15 becomes 15.
-					        _stat.fCriticalRate[k] = float.Parse( strTempList[k] )  * 100f;
+					        _stat.fCriticalRate[k] = float.Parse( strTempList[k] , System.Globalization.CultureInfo.InvariantCulture)  * 100f;
 				        }
 			        }
                 }
@@ -379,7 +379,7 @@ public class KgUnit: MonoBehaviour
                     _info.arrTrigger[i].fCount = new float[strTempList.Length];
                     for (int k = 0; k < strTempList.Length; ++k)
                     {
-                        _info.arrTrigger[i].fCount[k] = float.Parse(strTempList[k]);
+                        _info.arrTrigger[i].fCount[k] = float.Parse(strTempList[k], System.Globalization.CultureInfo.InvariantCulture);
                         // A -1 in the data becomes 100000000, and other values are kept as
                         // written. fRemainCount then starts from the level-0 entry.
                         if (-1 == _info.arrTrigger[i].fCount[k])
@@ -391,11 +391,11 @@ public class KgUnit: MonoBehaviour
                 }
                 else if (attr.Name == "delay")
                 {
-                    _info.arrTrigger[i].fDelay = float.Parse(attr.InnerText);
+                    _info.arrTrigger[i].fDelay = float.Parse(attr.InnerText, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else if (attr.Name == "duration")
                 {
-                    _info.arrTrigger[i].fDuration = float.Parse(attr.InnerText);
+                    _info.arrTrigger[i].fDuration = float.Parse(attr.InnerText, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else if (attr.Name == "coolTime")
                 {
@@ -403,7 +403,7 @@ public class KgUnit: MonoBehaviour
                     _info.arrTrigger[i].fCoolTime = new float[strTempList.Length];
                     for (int k = 0; k < strTempList.Length; ++k)
                     {
-                        _info.arrTrigger[i].fCoolTime[k] = float.Parse(strTempList[k]);
+                        _info.arrTrigger[i].fCoolTime[k] = float.Parse(strTempList[k], System.Globalization.CultureInfo.InvariantCulture);
                     }
                     // The current cool time starts from the level-0 value.
                     _info.arrTrigger[i].fCurCoolTime = _info.arrTrigger[i].fCoolTime[0];
@@ -463,7 +463,7 @@ public class KgUnit: MonoBehaviour
                 }
                 else if (attr.Name == "coolTime")
                 {
-                    _info.arrSkills[i].fCoolTime = float.Parse(attr.InnerText);
+                    _info.arrSkills[i].fCoolTime = float.Parse(attr.InnerText, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else if (attr.Name == "open_level")
                 {
@@ -499,7 +499,7 @@ public class KgUnit: MonoBehaviour
                     _info.arrSkills[i].motionRate = new float[strTempList.Length];
                     for (int k = 0; k < strTempList.Length; ++k)
                     {
-                        _info.arrSkills[i].motionRate[k] = float.Parse(strTempList[k]);
+                        _info.arrSkills[i].motionRate[k] = float.Parse(strTempList[k], System.Globalization.CultureInfo.InvariantCulture);
                     }
                 }
                 else if (attr.Name == "motion_delay")
@@ -508,7 +508,7 @@ public class KgUnit: MonoBehaviour
                     _info.arrSkills[i].motionDelay = new float[strTempList.Length];
                     for (int k = 0; k < strTempList.Length; ++k)
                     {
-                        _info.arrSkills[i].motionDelay[k] = float.Parse(strTempList[k]);
+                        _info.arrSkills[i].motionDelay[k] = float.Parse(strTempList[k], System.Globalization.CultureInfo.InvariantCulture);
                     }
                 }
                 else if (attr.Name == "motion_sound")
@@ -551,7 +551,7 @@ public class KgUnit: MonoBehaviour
                 }
                 else if (attr.Name == "exec_delay")
                 {
-                    _info.arrSkills[i].fExecuteDelay = float.Parse(attr.InnerText);
+                    _info.arrSkills[i].fExecuteDelay = float.Parse(attr.InnerText, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else if (attr.Name == "no_target")
                 {
@@ -602,7 +602,7 @@ public class KgUnit: MonoBehaviour
                         {
                             for (int h = 0; h < strTempList.Length; ++h)
                             {
-                                values[h] = float.Parse(strTempList[h]);
+                                values[h] = float.Parse(strTempList[h], System.Globalization.CultureInfo.InvariantCulture);
                             }
                             _info.arrSkills[i].growth[attr.Name] = values;
 
@@ -611,7 +611,7 @@ public class KgUnit: MonoBehaviour
                         {
                             for (int h = 0; h < strTempList.Length; ++h)
                             {
-                                values[h] = float.Parse(strTempList[h]) * 100f;
+                                values[h] = float.Parse(strTempList[h], System.Globalization.CultureInfo.InvariantCulture) * 100f;
                             }
                             _info.arrSkills[i].growth[attr.Name] = values;
                         }
@@ -619,7 +619,7 @@ public class KgUnit: MonoBehaviour
                         {
                             for (int h = 0; h < strTempList.Length; ++h)
                             {
-                                values[h] = float.Parse(strTempList[h]);
+                                values[h] = float.Parse(strTempList[h], System.Globalization.CultureInfo.InvariantCulture);
                             }
                             _info.arrSkills[i].growth[attr.Name] = values;
                         }
@@ -705,7 +705,7 @@ public class KgUnit: MonoBehaviour
                             sTarget.fRx = new float[strTempList.Length];
                             for (int h = 0; h < strTempList.Length; ++h)
                             {
-                                sTarget.fRx[h] = float.Parse(strTempList[h]);
+                                sTarget.fRx[h] = float.Parse(strTempList[h], System.Globalization.CultureInfo.InvariantCulture);
                             }
                         }
                         else if (attr.Name == "key")

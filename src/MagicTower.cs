@@ -113,11 +113,11 @@ public class MagicTower : Agent
 				{
 					// Flat cooldown values add up as given; percent values are stored as
 					// fractions, so 20 becomes 0.2.
-					m_cooltimeA += float.Parse(listBuff[n].dicStat["cooltime"][0]);
+					m_cooltimeA += float.Parse(listBuff[n].dicStat["cooltime"][0], System.Globalization.CultureInfo.InvariantCulture);
 				}
 				else if (listBuff[n].dicStat.ContainsKey("cooltime_p"))
 				{
-					m_cooltimeP += float.Parse(listBuff[n].dicStat["cooltime_p"][0]) * 0.01f;
+					m_cooltimeP += float.Parse(listBuff[n].dicStat["cooltime_p"][0], System.Globalization.CultureInfo.InvariantCulture) * 0.01f;
 				}
 			}
 		}
@@ -132,11 +132,11 @@ public class MagicTower : Agent
 			{
 				if (listBuff[n].dicStat.ContainsKey("cooltime"))
 				{
-					m_cooltimeTypeAA += float.Parse(listBuff[n].dicStat["cooltime"][0]);
+					m_cooltimeTypeAA += float.Parse(listBuff[n].dicStat["cooltime"][0], System.Globalization.CultureInfo.InvariantCulture);
 				}
 				else if (listBuff[n].dicStat.ContainsKey("cooltime_p"))
 				{
-					m_cooltimeTypeAP += float.Parse(listBuff[n].dicStat["cooltime_p"][0]) * 0.01f;
+					m_cooltimeTypeAP += float.Parse(listBuff[n].dicStat["cooltime_p"][0], System.Globalization.CultureInfo.InvariantCulture) * 0.01f;
 				}
 			}
 		}
@@ -151,17 +151,17 @@ public class MagicTower : Agent
 			{
 				if(listBuff[n].dicStat.ContainsKey("speed"))
 				{
-					m_targetSpeedA += float.Parse(listBuff[n].dicStat["speed"][0]);
+					m_targetSpeedA += float.Parse(listBuff[n].dicStat["speed"][0], System.Globalization.CultureInfo.InvariantCulture);
 				}
 				else if(listBuff[n].dicStat.ContainsKey("speed_p"))
 				{
-					m_targetSpeedP += float.Parse(listBuff[n].dicStat["speed_p"][0]) * 0.01f;
+					m_targetSpeedP += float.Parse(listBuff[n].dicStat["speed_p"][0], System.Globalization.CultureInfo.InvariantCulture) * 0.01f;
 				}
 				if(listBuff[n].dicStat.ContainsKey("duration"))
 				{
 					// Duration is overwritten rather than summed, so the last buff that has one
 					// wins.
-					m_targetSpeedDuration = float.Parse(listBuff[n].dicStat["duration"][0]);
+					m_targetSpeedDuration = float.Parse(listBuff[n].dicStat["duration"][0], System.Globalization.CultureInfo.InvariantCulture);
 				}
 			}
 		}
@@ -486,7 +486,7 @@ public class MagicTower : Agent
 			{
 				idx = skill.level;
 			}
-			fHP = float.Parse(func.param["hp_p"][idx]) / 100.0f;
+			fHP = float.Parse(func.param["hp_p"][idx], System.Globalization.CultureInfo.InvariantCulture) / 100.0f;
 
 			Agent target;
 			if(!search_target(ref skill))
@@ -547,7 +547,7 @@ public class MagicTower : Agent
 			{
 				idx = skill.level;
 			}
-			fBack = float.Parse(func.param["back"][idx]);
+			fBack = float.Parse(func.param["back"][idx], System.Globalization.CultureInfo.InvariantCulture);
 
 			idx = func.param["rand"].Length-1;
 			if(idx > skill.level)

@@ -112,7 +112,7 @@ public class PlaySpine : MonoBehaviour
             var delay = 0f;
             if (info2.Length >= 3)
             {
-                delay = float.Parse(info2[2]);
+                delay = float.Parse(info2[2], System.Globalization.CultureInfo.InvariantCulture);
             }
             m_spineAni.state.AddAnimation(0, info2[0], isLoop2, delay);
             if (i == m_motions.Length - 1)
@@ -122,7 +122,7 @@ public class PlaySpine : MonoBehaviour
 
             if (4 == info2.Length)
             {
-                yield return new WaitForSeconds(float.Parse(info2[3]));
+                yield return new WaitForSeconds(float.Parse(info2[3], System.Globalization.CultureInfo.InvariantCulture));
             }
             else
             {
@@ -168,7 +168,7 @@ public class PlaySpine : MonoBehaviour
             var delay = 0f;
             if (info2.Length >= 3)
             {
-                delay = float.Parse(info2[2]);
+                delay = float.Parse(info2[2], System.Globalization.CultureInfo.InvariantCulture);
             }
             m_spineGraphicAni.AnimationState.AddAnimation(0, info2[0], isLoop2, delay);
             if (i == m_motions.Length - 1)
@@ -178,7 +178,7 @@ public class PlaySpine : MonoBehaviour
 
             if (4 == info2.Length)
             {
-                yield return new WaitForSeconds(float.Parse(info2[3]));
+                yield return new WaitForSeconds(float.Parse(info2[3], System.Globalization.CultureInfo.InvariantCulture));
             }
             else
             {

@@ -148,7 +148,7 @@ public class PopupTowerBuild : PopupBase
                         // Each buff's first "buy_p" entry is a percent; entries are summed before
                         // the price is cut, so two 10 percent buffs give 20 percent, not
                         // compounded. A value that is not a number makes float.Parse throw.
-                        decreaseCost += float.Parse(list[i].dicStat["buy_p"][0]) * 0.01f;
+                        decreaseCost += float.Parse(list[i].dicStat["buy_p"][0], System.Globalization.CultureInfo.InvariantCulture) * 0.01f;
                     }
                 }
                 // Rounds the discount half up before subtracting, so the price can only drop by
@@ -217,7 +217,7 @@ public class PopupTowerBuild : PopupBase
                 {
                     if (list[i].dicStat.ContainsKey("buy_p") == true)
                     {
-                        decreaseCost += float.Parse(list[i].dicStat["buy_p"][0]) * 0.01f;
+                        decreaseCost += float.Parse(list[i].dicStat["buy_p"][0], System.Globalization.CultureInfo.InvariantCulture) * 0.01f;
                     }
                 }
                 fCost = (int)fCost - (int)(((int)fCost * decreaseCost) + 0.5f);
@@ -274,7 +274,7 @@ public class PopupTowerBuild : PopupBase
                 {
                     if (list[i].dicStat.ContainsKey("buy_p") == true)
                     {
-                        decreaseCost += float.Parse(list[i].dicStat["buy_p"][0]) * 0.01f;
+                        decreaseCost += float.Parse(list[i].dicStat["buy_p"][0], System.Globalization.CultureInfo.InvariantCulture) * 0.01f;
                     }
                 }
                 fCost = (int)fCost - (int)(((int)fCost * decreaseCost) + 0.5f);
@@ -331,7 +331,7 @@ public class PopupTowerBuild : PopupBase
                 {
                     if (list[i].dicStat.ContainsKey("buy_p") == true)
                     {
-                        decreaseCost += float.Parse(list[i].dicStat["buy_p"][0]) * 0.01f;
+                        decreaseCost += float.Parse(list[i].dicStat["buy_p"][0], System.Globalization.CultureInfo.InvariantCulture) * 0.01f;
                     }
                 }
                 fCost = (int)fCost - (int)(((int)fCost * decreaseCost) + 0.5f);
@@ -376,7 +376,7 @@ public class PopupTowerBuild : PopupBase
             {
                 if (list[i].dicStat.ContainsKey("buy_p") == true)
                 {
-                    decreaseCost += float.Parse(list[i].dicStat["buy_p"][0]) * 0.01f;
+                    decreaseCost += float.Parse(list[i].dicStat["buy_p"][0], System.Globalization.CultureInfo.InvariantCulture) * 0.01f;
                 }
             }
             fCost = (int)fCost - (int)(((int)fCost * decreaseCost) + 0.5f);

@@ -113,7 +113,7 @@ public class PopupTowerUpgrade : PopupBase
                     {
                         // "buy_p" holds a percent as text. Discounts from every matching buff add
                         // up, so "10" and "5" give 0.15.
-                        reduce_p += ((float.Parse(arrFunc[j].dicStat["buy_p"][0])) * 0.01f);
+                        reduce_p += ((float.Parse(arrFunc[j].dicStat["buy_p"][0], System.Globalization.CultureInfo.InvariantCulture)) * 0.01f);
                     }
                 }
                 // Rounds the discount to the nearest gold. With 100 gold and 0.15, the discount is
@@ -165,7 +165,7 @@ public class PopupTowerUpgrade : PopupBase
                         {
                             if (true == arrFunc[j].dicStat.ContainsKey("buy_p"))
                             {
-                                reduce_p += ((float.Parse(arrFunc[j].dicStat["buy_p"][0])) * 0.01f);
+                                reduce_p += ((float.Parse(arrFunc[j].dicStat["buy_p"][0], System.Globalization.CultureInfo.InvariantCulture)) * 0.01f);
                             }
                         }
                         // Same discount and rounding as the sell price, applied to the next
@@ -258,7 +258,7 @@ public class PopupTowerUpgrade : PopupBase
                     {
                         if (true == arrFunc[j].dicStat.ContainsKey("buy_p"))
                         {
-                            reduce_p += ((float.Parse(arrFunc[j].dicStat["buy_p"][0])) * 0.01f);
+                            reduce_p += ((float.Parse(arrFunc[j].dicStat["buy_p"][0], System.Globalization.CultureInfo.InvariantCulture)) * 0.01f);
                         }
                     }
                     towerPrice -= (int)(towerPrice * reduce_p + 0.5f);
@@ -464,7 +464,7 @@ public class PopupTowerUpgrade : PopupBase
                 {
                     if (true == arrFunc[j].dicStat.ContainsKey("buy_p"))
                     {
-                        reduce_p += ((float.Parse(arrFunc[j].dicStat["buy_p"][0])) * 0.01f);
+                        reduce_p += ((float.Parse(arrFunc[j].dicStat["buy_p"][0], System.Globalization.CultureInfo.InvariantCulture)) * 0.01f);
                     }
                 }
                 towerPrice -= (int)(towerPrice * reduce_p + 0.5f);

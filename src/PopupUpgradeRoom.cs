@@ -390,10 +390,10 @@ public class PopupUpgradeRoom : PopupBase
                 // At level 0 nothing is owned yet, so the current bonus shows as 0.
                 if (curlevel > 0)
                 {
-                    _prevValue = float.Parse(m_selectedSkill.m_upgradeSkill.levels[curlevel - 1].value);
+                    _prevValue = float.Parse(m_selectedSkill.m_upgradeSkill.levels[curlevel - 1].value, System.Globalization.CultureInfo.InvariantCulture);
                 }
 
-                float _curValue = float.Parse(_level.value);
+                float _curValue = float.Parse(_level.value, System.Globalization.CultureInfo.InvariantCulture);
 
                 var _desc = LocalTextLoader.instance().get_string(_skillText + ".buff");
                 m_towerSkillBuff.text = string.Format(_fstring, string.Format(_desc, _prevValue), string.Format(_desc, _curValue));
@@ -464,7 +464,7 @@ public class PopupUpgradeRoom : PopupBase
             _UpgradeLevel _level = m_selectedSkill.m_upgradeSkill.levels[m_selectedSkill.m_upgradeSkill.levels.Count - 1];
             if (_level.value != string.Empty)
             {
-                float _curValue = float.Parse(_level.value);
+                float _curValue = float.Parse(_level.value, System.Globalization.CultureInfo.InvariantCulture);
 
                 var _desc = LocalTextLoader.instance().get_string(_skillText + ".buff");
                 m_towerSkillBuff.text = string.Format(_desc, _curValue);
@@ -519,14 +519,14 @@ public class PopupUpgradeRoom : PopupBase
                 float _prevValue = 0f;
                 if (curlevel > 0)
                 {
-                    _prevValue = float.Parse(m_selectedSkill.m_upgradeSkill.levels[curlevel - 1].value);
+                    _prevValue = float.Parse(m_selectedSkill.m_upgradeSkill.levels[curlevel - 1].value, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else
                 {
                     _prevValue = _level.prev;
                 }
 
-                float _curValue = float.Parse(_level.value);
+                float _curValue = float.Parse(_level.value, System.Globalization.CultureInfo.InvariantCulture);
 
                 var _desc = LocalTextLoader.instance().get_string(_skillText + ".buff");
                 m_unitSkillBuff.text = string.Format(_fstring, string.Format(_desc, _prevValue), string.Format(_desc, _curValue));
@@ -597,7 +597,7 @@ public class PopupUpgradeRoom : PopupBase
             _UpgradeLevel _level = m_selectedSkill.m_upgradeSkill.levels[m_selectedSkill.m_upgradeSkill.levels.Count - 1];
             if (_level.value != string.Empty)
             {
-                float _curValue = float.Parse(_level.value);
+                float _curValue = float.Parse(_level.value, System.Globalization.CultureInfo.InvariantCulture);
 
                 var _desc = LocalTextLoader.instance().get_string(_skillText + ".buff");
                 m_unitSkillBuff.text = string.Format(_desc, _curValue);

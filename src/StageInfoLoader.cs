@@ -258,7 +258,7 @@ public class StageInfoLoader : StaticObject
                     }
                     else if (_attrItem.Name == "percent")
                     {
-                        _subItem.percent = float.Parse(_attrItem.InnerText);
+                        _subItem.percent = float.Parse(_attrItem.InnerText, System.Globalization.CultureInfo.InvariantCulture);
                     }
                 }
 
@@ -326,8 +326,8 @@ public class StageInfoLoader : StaticObject
 				{
 					XmlAttribute _attrEvent = _attrs_child[i];
 					// A missing time_scale leaves the float at 0.
-					if (_attrEvent.Name == "delay")             { _wave.fDelay = float.Parse(_attrEvent.InnerText); }
-					else if (_attrEvent.Name == "time_scale")   { _wave.fTimeScale = float.Parse(_attrEvent.InnerText); }
+					if (_attrEvent.Name == "delay")             { _wave.fDelay = float.Parse(_attrEvent.InnerText, System.Globalization.CultureInfo.InvariantCulture); }
+					else if (_attrEvent.Name == "time_scale")   { _wave.fTimeScale = float.Parse(_attrEvent.InnerText, System.Globalization.CultureInfo.InvariantCulture); }
                     else if (_attrEvent.Name == "boss")         { _wave.isBoss = (1 == int.Parse(_attrEvent.InnerText)); }
 				}
 
@@ -394,7 +394,7 @@ public class StageInfoLoader : StaticObject
                             }
 							else if (_attrEvent.Name == "delay")        
 							{ 
-                                _accumDelay_perPath += float.Parse(_attrEvent.InnerText);
+                                _accumDelay_perPath += float.Parse(_attrEvent.InnerText, System.Globalization.CultureInfo.InvariantCulture);
                                 _attack.fDelay = _accumDelay_perPath;
 							}
 						}
@@ -593,7 +593,7 @@ public class StageInfoLoader : StaticObject
 		    	}
                 else if (_attrItem.Name == "percent")
                 {
-                    _childItem.percent = float.Parse(_attrItem.InnerText);
+                    _childItem.percent = float.Parse(_attrItem.InnerText, System.Globalization.CultureInfo.InvariantCulture);
                 }
 		    }
 

@@ -194,7 +194,7 @@ public class StoryTelling : MonoBehaviour
                     }
                     else if (attribute.Name == "delay")
                     {
-                        ment.m_delayTime = float.Parse(attribute.InnerText);
+                        ment.m_delayTime = float.Parse(attribute.InnerText, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     else if (attribute.Name == "clear")
                     {
@@ -238,15 +238,15 @@ public class StoryTelling : MonoBehaviour
                     }
                     else if (attribute.Name == "delay")
                     {
-                        avatar.m_delayTime = float.Parse(attribute.InnerText);
+                        avatar.m_delayTime = float.Parse(attribute.InnerText, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     else if (attribute.Name == "enter")
                     {
-                        avatar.m_enterTime = float.Parse(attribute.InnerText);
+                        avatar.m_enterTime = float.Parse(attribute.InnerText, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     else if (attribute.Name == "leave")
                     {
-                        avatar.m_leaveTime = float.Parse(attribute.InnerText);
+                        avatar.m_leaveTime = float.Parse(attribute.InnerText, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     else if (attribute.Name == "show")
                     {
@@ -343,12 +343,12 @@ public class StoryTelling : MonoBehaviour
                     float delay = 0f;
                     if (info.Length >= 3)
                     {
-                        delay = float.Parse(info[2]);
+                        delay = float.Parse(info[2], System.Globalization.CultureInfo.InvariantCulture);
                     }
                     m_spineAvatarLeft.AnimationState.AddAnimation(0, info[0], isLoop, delay);
                     if (info.Length == 4)
                     {
-                        yield return new WaitForSeconds(float.Parse(info[3]));
+                        yield return new WaitForSeconds(float.Parse(info[3], System.Globalization.CultureInfo.InvariantCulture));
                     }
                     else
                     {
@@ -397,12 +397,12 @@ public class StoryTelling : MonoBehaviour
                     float delay = 0f;
                     if (info.Length >= 3)
                     {
-                        delay = float.Parse(info[2]);
+                        delay = float.Parse(info[2], System.Globalization.CultureInfo.InvariantCulture);
                     }
                     m_spineAvatarRight.AnimationState.AddAnimation(0, info[0], isLoop, delay);
                     if (info.Length == 4)
                     {
-                        yield return new WaitForSeconds(float.Parse(info[3]));
+                        yield return new WaitForSeconds(float.Parse(info[3], System.Globalization.CultureInfo.InvariantCulture));
                     }
                     else
                     {

@@ -111,8 +111,8 @@ public class _UnitCurStatRate
 	{
 		string[] v;
 		if (_stat.TryGetValue(_name, out v))
-			_flat += float.Parse(v[0]);
+			_flat += float.Parse(v[0], System.Globalization.CultureInfo.InvariantCulture);
 		if (_stat.TryGetValue(_name + "_p", out v))
-			_percent += float.Parse(v[0]) * 0.01f;
+			_percent += float.Parse(v[0], System.Globalization.CultureInfo.InvariantCulture) * 0.01f;
 	}
 }
