@@ -3,7 +3,7 @@ using System.Linq;
 using System.Reflection;
 using Xunit;
 
-/// Job 17: the option popup's cloud buttons save the player through Play Games saved games (GpgsCloud; the
+/// The option popup's cloud buttons save the player through Play Games saved games (GpgsCloud; the
 /// stand-in keeps them in GAME_DATA_DIR/PlayGamesSaves) and load them back. The iCloud path (iOS_iCloud,
 /// iOS_Delegate) is iOS-only and does not run on this platform.
 public class CloudSaveTests

@@ -1,7 +1,7 @@
 using System.Linq;
 using Xunit;
 
-/// Job 8: heroes, hons and items in battle on stage 1. The chosen heroes stand on the map's hero spots; a hero
+/// Heroes, hons and items in battle on stage 1. The chosen heroes stand on the map's hero spots; a hero
 /// walks the hero path (AStar) to a tapped point and fights; the active skills fire (hero 2's on a tapped
 /// road point); a hon is summoned from its slot once the hon energy covers its cost; an item from the
 /// inventory is used; the mercenary slot drops a mercenary.

@@ -1,7 +1,7 @@
 using System.Linq;
 using Xunit;
 
-/// Job 6: KgGameLogic plays a stage on its level map: waves of monsters walk their paths, leaks cost lives,
+/// KgGameLogic plays a stage on its level map: waves of monsters walk their paths, leaks cost lives,
 /// an early call pays gold, speed and pause work, and the stage ends in a win or a loss by the game's rules.
 public class PlayTests
 {

@@ -5,7 +5,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using Xunit;
 
-/// Job 16: the coupon popup checks a 16-character code with the coupon server and grants its package; the reward
+/// The coupon popup checks a 16-character code with the coupon server and grants its package; the reward
 /// popup asks the reward server for the player's gems. The servers are the stand-in on 127.0.0.1 (stubs/Servers).
 public class ServerTests
 {

@@ -13,7 +13,7 @@ static class InGame
 	public static bool HasHero(Assembly stubs, int id) => Instance(stubs, "DataManager").get_unit_user_data(id, "Hero", false) != null;
 }
 
-/// Job 11: the shop sells items, gold and heroes for gems; gem packs are in-app purchases, which the store
+/// The shop sells items, gold and heroes for gems; gem packs are in-app purchases, which the store
 /// stand-in answers unpaid; the free chest needs a reward video, and no ad is available.
 public class ShopTests
 {

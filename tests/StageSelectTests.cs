@@ -1,6 +1,6 @@
 using Xunit;
 
-/// Job 5: the lobby's map lays the chapter's gates, a gate opens PopupMapSelect for its stage, the team is
+/// The lobby's map lays the chapter's gates, a gate opens PopupMapSelect for its stage, the team is
 /// chosen into Globals, and start loads the play scene for that stage.
 public class StageSelectTests
 {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Xunit;
 
-/// Job 7: towers on stage 1. A build spot opens PopupTowerBuild, whose second tap on a tower builds it for its
+/// Towers on stage 1. A build spot opens PopupTowerBuild, whose second tap on a tower builds it for its
 /// price; archer, cannon, magic and barrack towers find the monsters in range and fire at them, and the kills
 /// pay gold; PopupTowerUpgrade upgrades, buys a skill and sells, each on a second tap; a barrack sends out
 /// soldiers that hold the monsters.
