@@ -258,15 +258,15 @@ public class GpgsCloud
 	private static System.Action<SelectUIStatus, ISavedGameMetadata> atk;
 	void ShowSaveSystemUI(ILocalUser user, System.Action<SelectUIStatus, ISavedGameMetadata> callback)
 	{
-		uint b = 3;
-		bool c = true;
-		bool d = true;
+		uint maxDisplayedSavedGames = 3;
+		bool showCreateSaveUI = true;
+		bool showDeleteSaveUI = true;
 
 		
 		ISavedGameClient savedGame = PlayGamesPlatform.Instance.SavedGame;
 		if (savedGame != null)
 		{
-			savedGame.ShowSelectSavedGameUI(user.userName + "'s saves", b, c, d, (SelectUIStatus status, ISavedGameMetadata saveGame) =>
+			savedGame.ShowSelectSavedGameUI(user.userName + "'s saves", maxDisplayedSavedGames, showCreateSaveUI, showDeleteSaveUI, (SelectUIStatus status, ISavedGameMetadata saveGame) =>
 			{
 				// Every outcome, selected or not, is passed to the callback.
 				if (status != SelectUIStatus.SavedGameSelected)
