@@ -150,8 +150,6 @@ public class AMap : MonoBehaviour
     //////////////////////////////////////////////////////////////////////////
     public Vector2 get_intersect_point( Vector2 vA, Vector2 vB, Vector2 vO)
     {
-        Vector2 vH = Vector2.zero;
-
         float fMa = vB.x - vA.x;
         float fMb = vB.y - vA.y;
 

@@ -397,7 +397,7 @@ public class ArcherTower : Agent
         m_isCoolTime = true;
         // Cooldown = base + base * percent + flat. Example: base 2, cooltime_p 10, cooltime -0.5
         // gives 2 + 0.2 - 0.5 = 1.7 seconds. The tween scales with game speed.
-        m_tweenCoolTime = (Tween)DOVirtual.DelayedCall((skill.fCoolTime + skill.fCoolTime*m_cooltimeP + m_cooltimeA), () =>
+        m_tweenCoolTime = DOVirtual.DelayedCall((skill.fCoolTime + skill.fCoolTime*m_cooltimeP + m_cooltimeA), () =>
         {
             m_isCoolTime = false;
         }).OnComplete(() =>

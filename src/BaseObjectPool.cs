@@ -78,7 +78,7 @@ public class BaseObjectPool<T> where T : Object
         // with no pop between before it destroys anything.
         m_deletable = false;
 
-        return (T)m_objects.Pop();
+        return m_objects.Pop();
     }
 
     public T[] To_Array()

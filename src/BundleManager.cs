@@ -111,9 +111,9 @@ public class BundleManager : StaticObject
     {
         // Instantiate receives whatever Resources.Load returns for that path.
         if (null == _path)
-            return GameObject.Instantiate(Resources.Load<T>(_bundle + "/" + _object)) as T;
+            return GameObject.Instantiate(Resources.Load<T>(_bundle + "/" + _object));
         else
-            return GameObject.Instantiate(Resources.Load<T>(_bundle + _path + _object)) as T;
+            return GameObject.Instantiate(Resources.Load<T>(_bundle + _path + _object));
     }
 
     public T load_stage_resource<T>(string _object) where T : Object
@@ -123,7 +123,7 @@ public class BundleManager : StaticObject
 
     public T stage_resource<T>(string _object) where T : Object
     {
-        return GameObject.Instantiate(Resources.Load<T>(m_stageName + "/" + _object)) as T;
+        return GameObject.Instantiate(Resources.Load<T>(m_stageName + "/" + _object));
     }
 
 }

@@ -70,10 +70,10 @@ public struct _TriggerParam
 		// Uses the same clamp as the stats, so a level past the table reuses the last count and
 		// cool time. fCount and fCoolTime must each hold at least one entry.
 		int length = fCount.Length-1;
-		if( length > (int) _level ) length = (int) _level;
+		if( length > _level ) length = _level;
 		fRemainCount = fCount[length];
 		length = fCoolTime.Length-1;
-		if( length > (int) _level ) length = (int) _level;
+		if( length > _level ) length = _level;
 		fCurCoolTime = fCoolTime[length];
 	}
 }
@@ -235,27 +235,27 @@ public struct _UnitStat
 		// Levels past the end of an array reuse its last entry. A 3-entry array at level 7 reads
 		// index 2. A negative level still throws, and an empty array throws as well.
 		int length = fHp.Length-1;
-		if( length > (int) _level ) length = (int) _level;
+		if( length > _level ) length = _level;
 
 		_curStat.fHp = fHp[length];
 
 		length = fSpeed.Length-1;
-		if( length > (int) _level ) length = (int) _level;
+		if( length > _level ) length = _level;
 
 		_curStat.fSpeed = fSpeed[length];
 
 		length = fMoveRange.Length-1;
-		if( length > (int) _level ) length = (int) _level;
+		if( length > _level ) length = _level;
 
 		_curStat.fMoveRange = fMoveRange[length];
 
 		length = fHeal.Length-1;
-		if( length > (int) _level ) length = (int) _level;
+		if( length > _level ) length = _level;
 
 		_curStat.fHeal = fHeal[length];
 
 		length = fAp.Length-1;
-		if( length > (int) _level ) length = (int) _level;
+		if( length > _level ) length = _level;
 
 		_curStat.fAp = fAp[length];
 
@@ -266,19 +266,19 @@ public struct _UnitStat
 		else
 		{
 			length = fApMax.Length-1;
-			if( length > (int) _level ) length = (int) _level;
+			if( length > _level ) length = _level;
 
 			_curStat.fApMax = fApMax[length];
 		}
 
 
 		length = fDp.Length-1;
-		if( length > (int) _level ) length = (int) _level;
+		if( length > _level ) length = _level;
 
 		_curStat.fDp = fDp[length];
 
 		length = fMap.Length-1;
-		if( length > (int) _level ) length = (int) _level;
+		if( length > _level ) length = _level;
 
 		_curStat.fMap = fMap[length];
 
@@ -289,28 +289,28 @@ public struct _UnitStat
 		else
 		{
 			length = fMapMax.Length-1;
-			if( length > (int) _level ) length = (int) _level;
+			if( length > _level ) length = _level;
 
 			_curStat.fMapMax = fMapMax[length];
 		}
 
 		length = fMdp.Length-1;
-		if( length > (int) _level ) length = (int) _level;
+		if( length > _level ) length = _level;
 
 		_curStat.fMdp = fMdp[length];
 
 		length = fAccuracy.Length-1;
-		if( length > (int) _level ) length = (int) _level;
+		if( length > _level ) length = _level;
 
 		_curStat.fAccuracy = fAccuracy[length];
 
 		length = fCritical.Length-1;
-		if( length > (int) _level ) length = (int) _level;
+		if( length > _level ) length = _level;
 
 		_curStat.fCritical = fCritical[length];
 
 		length = fCriticalRate.Length-1;
-		if( length > (int) _level ) length = (int) _level;
+		if( length > _level ) length = _level;
 
 		_curStat.fCriticalRate = fCriticalRate[length];
 
@@ -324,27 +324,27 @@ public struct _UnitStat
 	public void copy_data( ref _UnitCurStat _curStat, int _level, float _rate )
 	{
 		int length = fHp.Length-1;
-		if( length > (int) _level ) length = (int) _level;
+		if( length > _level ) length = _level;
 
 		_curStat.fHp = fHp[length] * _rate;
 
 		length = fSpeed.Length-1;
-		if( length > (int) _level ) length = (int) _level;
+		if( length > _level ) length = _level;
 
 		_curStat.fSpeed = fSpeed[length];
 
 		length = fMoveRange.Length-1;
-		if( length > (int) _level ) length = (int) _level;
+		if( length > _level ) length = _level;
 
 		_curStat.fMoveRange = fMoveRange[length];
 
 		length = fHeal.Length-1;
-		if( length > (int) _level ) length = (int) _level;
+		if( length > _level ) length = _level;
 
 		_curStat.fHeal = fHeal[length];
 
 		length = fAp.Length-1;
-		if( length > (int) _level ) length = (int) _level;
+		if( length > _level ) length = _level;
 
 		_curStat.fAp = fAp[length];
 
@@ -355,18 +355,18 @@ public struct _UnitStat
 		else
 		{
 			length = fApMax.Length-1;
-			if( length > (int) _level ) length = (int) _level;
+			if( length > _level ) length = _level;
 
 			_curStat.fApMax = fApMax[length];
 		}
 
 		length = fDp.Length-1;
-		if( length > (int) _level ) length = (int) _level;
+		if( length > _level ) length = _level;
 
 		_curStat.fDp = fDp[length];
 
 		length = fMap.Length-1;
-		if( length > (int) _level ) length = (int) _level;
+		if( length > _level ) length = _level;
 
 		_curStat.fMap = fMap[length];
 
@@ -377,28 +377,28 @@ public struct _UnitStat
 		else
 		{
 			length = fMapMax.Length-1;
-			if( length > (int) _level ) length = (int) _level;
+			if( length > _level ) length = _level;
 
 			_curStat.fMapMax = fMapMax[length];
 		}
 
 		length = fMdp.Length-1;
-		if( length > (int) _level ) length = (int) _level;
+		if( length > _level ) length = _level;
 
 		_curStat.fMdp = fMdp[length];
 
 		length = fAccuracy.Length-1;
-		if( length > (int) _level ) length = (int) _level;
+		if( length > _level ) length = _level;
 
 		_curStat.fAccuracy = fAccuracy[length];
 
 		length = fCritical.Length-1;
-		if( length > (int) _level ) length = (int) _level;
+		if( length > _level ) length = _level;
 
 		_curStat.fCritical = fCritical[length];
 
 		length = fCriticalRate.Length-1;
-		if( length > (int) _level ) length = (int) _level;
+		if( length > _level ) length = _level;
 
 		_curStat.fCriticalRate = fCriticalRate[length];
 

@@ -99,7 +99,7 @@ public struct _SubItem
 		{
 			// The integer overload of Random.Range excludes its upper bound, so count=1 and max=3
 			// yields 1 or 2, never 3.
-			cnt = UnityEngine.Random.Range((int)cnt, (int)item.max);
+			cnt = UnityEngine.Random.Range(cnt, (int)item.max);
 		}
 
 		// An entry with children is a nested table and grants no item of its own. Each child
@@ -189,7 +189,7 @@ public struct _ItemInfo
 		
 		if(item.max > cnt)
 		{
-			cnt = UnityEngine.Random.Range((int)cnt, (int)item.max);
+			cnt = UnityEngine.Random.Range(cnt, (int)item.max);
 		}
 		
 		if(item.subItem != null && item.subItem.Count > 0)

@@ -1182,7 +1182,7 @@ public class KgGameLogic : MonoBehaviour
 
 	void trigger_wave(int idxWave)
 	{
-		if(idxWave < 0 || idxWave >= (int)m_curLevelData.listWaves.Count)
+		if(idxWave < 0 || idxWave >= m_curLevelData.listWaves.Count)
 			return;
 
 		gameObject.SendMessage("refresh_ui");

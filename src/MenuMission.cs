@@ -51,7 +51,7 @@ public class MenuMission : MonoBehaviour
 		}
 		else
 		{
-			Globals.instance().m_level = (int)Globals.instance().get_last_map_id();
+			Globals.instance().m_level = Globals.instance().get_last_map_id();
 		}
 
 		if (Globals.instance().m_level > Globals.instance().m_stageMax)

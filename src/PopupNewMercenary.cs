@@ -77,7 +77,7 @@ public class PopupNewMercenary : PopupBase
 		// The previous mercenary's motions are cleared so they cannot be picked.
 		m_listHonMotion.Clear();
 		ExposedList<Spine.Animation> list = m_spineMon.SkeletonData.Animations;
-		for (int i = 0; i < (int)list.Count; ++i)
+		for (int i = 0; i < list.Count; ++i)
 		{
 			Spine.Animation ani = list.Items[i];
 			if (ani.Name != "idle"

@@ -122,7 +122,7 @@ public class ScenePlay : MonoBehaviour {
 
     IEnumerator Start() {
         // android drag threshold
-        int defaultValue = (int)EventSystem.current.pixelDragThreshold;
+        int defaultValue = EventSystem.current.pixelDragThreshold;
         // Scale the drag threshold by dpi relative to 160 so taps on dense screens are not read as
         // drags. It never goes below the default.
         EventSystem.current.pixelDragThreshold = Mathf.Max(defaultValue, (int)(defaultValue * Screen.dpi / 160f));

@@ -70,7 +70,6 @@ public class StageInfoLoader : StaticObject
     public void load(string _name, bool isBattle = true)
     {
         XmlDocument _xmlDoc = new XmlDocument();
-        string _BasePath = Application.dataPath;
         string _path = string.Format("levelData_{0}", _name);
         // The same string is passed as both resource path and file name, so the two must stay in
         // step.
@@ -97,7 +96,6 @@ public class StageInfoLoader : StaticObject
         }
 
         XmlDocument _xmlDoc = new XmlDocument();
-        string _BasePath = Application.dataPath;
         string _path = string.Format("levelData_{0}{1}", nLevel, _modeName);
         _xmlDoc.LoadXml(Helper.getTextFromEncryptedResource("common/Data/" + _path, _path));
         load_xml(_xmlDoc, isBattle);
