@@ -272,17 +272,10 @@ public class GpgsCloud
 				if (status != SelectUIStatus.SavedGameSelected)
 				{
 					Debug.LogWarning("Saved game UI closed without selection: " + status);
-					if (callback != null)
-					{
-						callback(status, saveGame);
-					}
 				}
-				else
+				if (callback != null)
 				{
-					if (callback != null)
-					{
-						callback(status, saveGame);
-					}
+					callback(status, saveGame);
 				}
 			});
 		}
