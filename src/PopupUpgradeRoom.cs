@@ -213,7 +213,7 @@ public class PopupUpgradeRoom : PopupBase
                 {
                     _hasItem = false;
                 }
-                else
+                else if (data.money <= Globals.instance().curGold)
                 {
                     DataManager.instance().m_userData.delete_item(_data, (int)item.amount);
                 }
@@ -221,31 +221,36 @@ public class PopupUpgradeRoom : PopupBase
 
             _success = _hasItem && (data.money <= Globals.instance().curGold);
 
-            int gold = (int)Globals.instance().curGold;
-            Globals.instance().curGold -= data.money;
-            Helper.tween_number(m_textGold, gold, (int)Globals.instance().curGold, 0.3f);
+            if (_success)
+            {
+                int gold = (int)Globals.instance().curGold;
+                Globals.instance().curGold -= data.money;
+                Helper.tween_number(m_textGold, gold, (int)Globals.instance().curGold, 0.3f);
+            }
         }
         else
         {
             _success = (data.gateStone <= Globals.instance().curStar) &&
                        (data.money <= Globals.instance().curGold);
 
-            int star = (int)Globals.instance().curStar;
-            Globals.instance().curStar -= data.gateStone;
+            if (_success)
+            {
+                int star = (int)Globals.instance().curStar;
+                Globals.instance().curStar -= data.gateStone;
 
-            int gold = (int)Globals.instance().curGold;
-            Globals.instance().curGold -= data.money;
-            Helper.tween_number(m_textGold, gold, (int)Globals.instance().curGold, 0.3f);
-            Helper.tween_number(m_textStar, star, (int)Globals.instance().curStar, 0.3f);
+                int gold = (int)Globals.instance().curGold;
+                Globals.instance().curGold -= data.money;
+                Helper.tween_number(m_textGold, gold, (int)Globals.instance().curGold, 0.3f);
+                Helper.tween_number(m_textStar, star, (int)Globals.instance().curStar, 0.3f);
+            }
         }
 
-        // Stores the new level and saves it; the panel refresh below reads it back through the
-        // skill buttons.
-        DataManager.instance().add_upgrade_user_data(m_selectedSkill.m_upgradeSkill.id, m_selectedSkill.m_type, curlevel + 1);
-        DataManager.instance().save_etc_data6();
-
+        // A paid upgrade stores the new level and saves it; the panel refresh below reads it back
+        // through the skill buttons.
         if (_success)
         {
+            DataManager.instance().add_upgrade_user_data(m_selectedSkill.m_upgradeSkill.id, m_selectedSkill.m_type, curlevel + 1);
+            DataManager.instance().save_etc_data6();
             m_towerUpgradeEff.AnimationState.SetAnimation(0, "play", false);
         }
 
@@ -281,7 +286,7 @@ public class PopupUpgradeRoom : PopupBase
                 {
                     _hasItem = false;
                 }
-                else
+                else if (data.money <= Globals.instance().curGold)
                 {
                     DataManager.instance().m_userData.delete_item(_data, (int)item.amount);
                 }
@@ -289,29 +294,34 @@ public class PopupUpgradeRoom : PopupBase
 
             _success = _hasItem && (data.money <= Globals.instance().curGold);
 
-            int gold = (int)Globals.instance().curGold;
-            Globals.instance().curGold -= data.money;
-            Helper.tween_number(m_textGold, gold, (int)Globals.instance().curGold, 0.3f);
+            if (_success)
+            {
+                int gold = (int)Globals.instance().curGold;
+                Globals.instance().curGold -= data.money;
+                Helper.tween_number(m_textGold, gold, (int)Globals.instance().curGold, 0.3f);
+            }
         }
         else
         {
             _success = (data.gateStone <= Globals.instance().curStar) &&
                        (data.money <= Globals.instance().curGold);
 
-            int star = (int)Globals.instance().curStar;
-            Globals.instance().curStar -= data.gateStone;
+            if (_success)
+            {
+                int star = (int)Globals.instance().curStar;
+                Globals.instance().curStar -= data.gateStone;
 
-            int gold = (int)Globals.instance().curGold;
-            Globals.instance().curGold -= data.money;
-            Helper.tween_number(m_textGold, gold, (int)Globals.instance().curGold, 0.3f);
-            Helper.tween_number(m_textStar, star, (int)Globals.instance().curStar, 0.3f);
+                int gold = (int)Globals.instance().curGold;
+                Globals.instance().curGold -= data.money;
+                Helper.tween_number(m_textGold, gold, (int)Globals.instance().curGold, 0.3f);
+                Helper.tween_number(m_textStar, star, (int)Globals.instance().curStar, 0.3f);
+            }
         }
-
-        DataManager.instance().add_upgrade_user_data(m_selectedSkill.m_upgradeSkill.id, m_selectedSkill.m_type, curlevel + 1);
-        DataManager.instance().save_etc_data6();
 
         if (_success)
         {
+            DataManager.instance().add_upgrade_user_data(m_selectedSkill.m_upgradeSkill.id, m_selectedSkill.m_type, curlevel + 1);
+            DataManager.instance().save_etc_data6();
             m_unitUpgradeEff.AnimationState.SetAnimation(0, "play", false);
         }
 

@@ -23,4 +23,20 @@ public class UpgradeRoomTests
 			+ "[start] PopupUpgradeRoom.m_unitSkillCash -> 2\n[start] PopupUpgradeRoom.m_unitUpgrade -> False\n", log);
 		Assert.Contains("[start] KgGameLogic.m_meteorRangeA -> 10\n", log);
 	}
+	[Fact]
+	public void AnUpgradePressedWithoutTheGoldSpendsNothingAndRaisesNoLevel()
+	{
+		// A new player has stars but no gold; the stale buttons are pressed anyway.
+		string room = "SceneLobby/CanvasPopup/popupUpgradeRoom/";
+		string log = Start.Run(Start.NewDataDir(), "wait 8", "click PopupManager.on_add_popup popupUpgradeRoom", "wait 0.5",
+			"click PopupUpgradeRoom.set_m_isTower True", "click PopupUpgradeRoom.on_btn_select_skill " + room + "Towers/Archer/Skill1",
+			"click PopupUpgradeRoom.on_btn_tower_upgrade", "click PopupUpgradeRoom.m_towerSkillCash",
+			"click PopupUpgradeRoom.set_m_isTower False", "click PopupUpgradeRoom.on_btn_select_skill " + room + "Units/Meteor/Skill1",
+			"click PopupUpgradeRoom.on_btn_unit_upgrade", "click PopupUpgradeRoom.m_unitSkillCash", "wait 0.5",
+			"click Globals.curGold", "click Globals.curStar").Replace("\r", "");
+
+		Assert.Contains("[start] PopupUpgradeRoom.m_towerSkillCash -> 1\n", log);
+		Assert.Contains("[start] PopupUpgradeRoom.m_unitSkillCash -> 1\n", log);
+		Assert.Contains("[start] Globals.curGold -> 0\n[start] Globals.curStar -> 100100100\n", log);
+	}
 }
