@@ -246,6 +246,13 @@ public class PopupHeroRoom : PopupBase
             return;
         }
         ItemUserData data = m_curFoods[_index];
+        // The selected area has exactly six fixed slots, which refresh_selected_food fills up to
+        // index 5. A seventh distinct food type is refused before a unit of it is taken.
+        if(m_selectedFoods.Count >= 6 && !m_selectedFoods.Exists(f => f.id == data.id))
+        {
+            PopupOkCancel.instance().show_msg_popup(LocalTextLoader.instance().get_string("select_food_limit"), this.gameObject, false, "select_food_limit");
+            return;
+        }
         item.m_count--;
         data.cnt--;
         // A food whose count reaches zero is removed from the list. This shifts the indices of the
@@ -264,13 +271,6 @@ public class PopupHeroRoom : PopupBase
                 selectedFood = m_selectedFoods[i];
                 selectedFood.cnt += 1;
             }
-        }
-        // The selected area has exactly six fixed slots, which refresh_selected_food fills up to
-        // index 5. A seventh distinct food type is refused.
-        if(m_selectedFoods.Count >= 6)
-        {
-            PopupOkCancel.instance().show_msg_popup(LocalTextLoader.instance().get_string("select_food_limit"), this.gameObject, false, "select_food_limit");
-            return;
         }
         if (selectedFood == null)
         {
