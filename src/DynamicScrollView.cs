@@ -250,7 +250,7 @@ public class DynamicScrollView : MonoBehaviour
                 return;
             }
             // Coroutines cannot start on an inactive object, so the position is set at once there.
-            if(gameObject.activeSelf == true)
+            if(gameObject.activeInHierarchy == true)
             {
                 StartCoroutine(co_move_towards_vertical(_time, temp, target));
             }
@@ -267,7 +267,7 @@ public class DynamicScrollView : MonoBehaviour
             {
                 return;
             }
-            if (gameObject.activeSelf == true)
+            if (gameObject.activeInHierarchy == true)
             {
                 StartCoroutine(co_move_towards_horizontal(_time, temp, target));
             }
